@@ -142,13 +142,7 @@ namespace System.DirectoryServices
         {
             if (connection != null)
             {
-                try
-                {
-                    connection.Disconnect();
-                }
-                catch (LdapException)
-                {
-                }
+                Ldap.Close(connection);
                 connection = null;
             }
         }
@@ -443,14 +437,23 @@ namespace System.DirectoryServices
             }
             catch (LdapException ex)
             {
-                try
-                {
-                    connection.Disconnect();
-                }
-                catch (LdapException)
-                {
-                }
+                Close(connection);
                 throw Translate(ex);
+            }
+        }
+
+        /// <summary>
+        /// Disconnects; the Novell client can fail while its reader thread stops, which leaves the
+        /// connection closed all the same.
+        /// </summary>
+        public static void Close(LdapConnection connection)
+        {
+            try
+            {
+                connection.Disconnect();
+            }
+            catch (Exception)
+            {
             }
         }
 
@@ -465,7 +468,7 @@ namespace System.DirectoryServices
             }
             try
             {
-                Open(host, port, dn, password).Disconnect();
+                Close(Open(host, port, dn, password));
                 return true;
             }
             catch (DirectoryServicesCOMException ex) when (ex.ErrorCode == unchecked((int)0x8007052E))
