@@ -269,7 +269,7 @@ namespace LansaRio
                 if (uiSettings.SettingsChangedUIMode() == true)
                 {
                     if (uiSettings.IISUIMode == true)
-                        SetUIMode((int)MECuiModes.IISMode);
+                        SetUIMode((int)MECuiModes.IISMODE);
                     else if (uiSettings.IISUIMode == false)
                         SetUIMode((int)MECuiModes.LOCALMode);
 
@@ -543,7 +543,7 @@ namespace LansaRio
                         {
                             // With no Exchange installed, the IIS command lists are used instead
                             // of the Exchange ones.
-                            if (hlp.ExchangeInstalled == MSExchangeInstalled.NONE)
+                            if (hlp.ExchangeInstalled == MSExchangeInstalled.IIS)
                             {
                                 Trace.WriteLine("*** OPERATION: Enabling MSEC processing [IIS x86] ***", CATEGORY);
                                 listOfCommands = processList.Resolve(processList.EnableMSECIISx86, MECProcesses.GFIPRODUCT.MSEC);
@@ -556,7 +556,7 @@ namespace LansaRio
                         }
                         else if (opt.DisableMSECProcessing)
                         {
-                            if (hlp.ExchangeInstalled == MSExchangeInstalled.NONE)
+                            if (hlp.ExchangeInstalled == MSExchangeInstalled.IIS)
                             {
                                 Trace.WriteLine("*** OPERATION: Disabling MSEC processing [IIS x86] ***", CATEGORY);
                                 listOfCommands = processList.Resolve(processList.DisableMSECIISx86, MECProcesses.GFIPRODUCT.MSEC);
@@ -573,7 +573,7 @@ namespace LansaRio
                     {
                         if (opt.EnableMSECProcessing)
                         {
-                            if (hlp.ExchangeInstalled == MSExchangeInstalled.NONE)
+                            if (hlp.ExchangeInstalled == MSExchangeInstalled.IIS)
                             {
                                 // On x64 without Exchange, Windows 2008 has its own IIS command
                                 // list.
@@ -596,7 +596,7 @@ namespace LansaRio
                         }
                         else if (opt.DisableMSECProcessing)
                         {
-                            if (hlp.ExchangeInstalled == MSExchangeInstalled.NONE)
+                            if (hlp.ExchangeInstalled == MSExchangeInstalled.IIS)
                             {
                                 if (hlp.IsWindows2008)
                                 {
@@ -1437,7 +1437,7 @@ namespace LansaRio
             {
                 OpProgress();
 
-                if (opt.UIMode == MECuiModes.IISMode)
+                if (opt.UIMode == MECuiModes.IISMODE)
                 {
                     OpMessage(Properties.Resources.RES_EnableUiModeIIS);
                     Trace.WriteLine("*** OPERATION: Enabling IIS UI mode ***", CATEGORY);
@@ -1774,7 +1774,7 @@ namespace LansaRio
                     File.Move(Path.Combine(path, "WwwConf\\web.config"), @Path.Combine(path, "WwwConf\\web.config.iis"));
                     File.Move(Path.Combine(path, "WwwConf\\web.config.cassini"), @Path.Combine(path, "WwwConf\\web.config"));
                 }
-                else if (convertToUiMode == MECuiModes.IISMode)
+                else if (convertToUiMode == MECuiModes.IISMODE)
                 {
                     if (File.Exists(Path.Combine(path, "WwwConf\\web.config.cassini")))
                         File.Delete(Path.Combine(path, "WwwConf\\web.config.cassini"));

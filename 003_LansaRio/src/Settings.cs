@@ -150,7 +150,7 @@ namespace LansaRio
                 }
 
                 // Register has been replaced with the Antispam Configuration Service if we are Exchange 2010.
-                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Version2010)
+                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Exchange2010)
                 {
                     // Only the exact string "1" counts as enabled. Any other value leaves
                     // KeepEmailCopyLoad at its reset value.
@@ -255,7 +255,7 @@ namespace LansaRio
 
 #region Check Known Product Procedures State
 
-                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Version2010)
+                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Exchange2010)
                 {
                     // We need to the deferred load before we can determine if Product Procedures are enabled; so just clear the icon.
                     InvokeForUI(uiDelegatePicBox, new object[] { caller.picBoxProductProc, null });
@@ -431,7 +431,7 @@ namespace LansaRio
 
                 // The Move to Exchange account is only read for Exchange 2013 and later. On
                 // earlier versions its label is left untouched.
-                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Version2013)
+                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Exchange2013)
                 {
                     string mtEUsername, mtEPassword;
                     try
@@ -599,7 +599,7 @@ namespace LansaRio
         {
             // This uses the cached field rather than hlp, so it needs Load to have set the version
             // first. Before Exchange 2010 the SMTP binding check in Load already set the icon.
-            if (exchangeInstalled >= MSExchangeInstalled.Version2010)
+            if (exchangeInstalled >= MSExchangeInstalled.Exchange2010)
             {
                 AgentCheck();
             }
@@ -1152,9 +1152,13 @@ namespace LansaRio
             }
 
             this.rpCheckSuccess = state;
-            // This releases the AgentCheck thread waiting in WaitOne. Since the event is never
-            // reset, later calls only update rpCheckSuccess.
-            this.rpCheckCompeted.Set();
+            // Turning the functions back on ends the check and releases the AgentCheck thread
+            // waiting in WaitOne; turning them off before the check must not. Since the event is
+            // never reset, later calls only update rpCheckSuccess.
+            if (state)
+            {
+                this.rpCheckCompeted.Set();
+            }
 
         }
 

@@ -15,8 +15,8 @@ using System.DirectoryServices;
 using MEC.ConfigurationServices;
 using SelraNix.ML.MECS;
 using LansaRio.Properties;
-using LANDETRO.Common.Win.Localization;
-using MessageBox = LANDETRO.Common.Win.Localization.MessageBox;
+using GFI.Common.Win.Localization;
+using MessageBox = GFI.Common.Win.Localization.MessageBox;
 
 /*
     LansaRio.SwitchBoardForm: 

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 using MEC;
 using MEC.Configuration.Base;
+using MEC.RemotingActivator;
 using LansaRio.Properties;
 using System.Diagnostics;
 

@@ -3,10 +3,9 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using MEC.Sid;
 using Microsoft.Win32;
+using Stubs;
 
 namespace MEC.Sid.Tests
 {
@@ -72,23 +71,7 @@ namespace MEC.Sid.Tests
             return string.Format(
                 "<ADSettings><IsLocalAD>false</IsLocalAD><RemoteAD><Server>{0}</Server><Username>{1}</Username><Password>{2}</Password>" +
                 "<Port>{3}</Port><IsSSL>false</IsSSL><DirectDC>{4}</DirectDC><IsGFIDirectory>{5}</IsGFIDirectory></RemoteAD></ADSettings>",
-                server, username, Encrypt(password), port, directDC.ToString().ToLower(), gfiDirectory.ToString().ToLower());
-        }
-
-        /// <summary>
-        /// The settings cipher of the GFICrypto stand-in, as the product writes the password.
-        /// </summary>
-        private static string Encrypt(string text)
-        {
-            using (SHA256 sha = SHA256.Create())
-            using (Aes aes = Aes.Create())
-            {
-                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes("<settings-decryption-key>"));
-                aes.GenerateIV();
-                byte[] plain = Encoding.UTF8.GetBytes(text);
-                byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
-                return Convert.ToBase64String(aes.IV.Concat(cipher).ToArray());
-            }
+                server, username, ProductSetup.Encrypt(password), port, directDC.ToString().ToLower(), gfiDirectory.ToString().ToLower());
         }
 
         /// <summary>
