@@ -136,11 +136,15 @@ namespace SelraNix.ML.Quar
 
         /// <summary>
         /// Reads the items and users of a store file (&lt;Quarantine&gt; with &lt;User Id Address&gt;
-        /// and &lt;Item&gt; elements); a missing file is an empty store.
+        /// and &lt;Item&gt; elements); a missing file is an empty store, a missing folder an error.
         /// </summary>
         public static XElement Load(string folder)
         {
-            string file = Path.Combine(folder ?? string.Empty, "quarantine.xml");
+            if (!Directory.Exists(folder))
+            {
+                throw new ESE.JetException(string.Format("JET_errInvalidPath: the store folder {0} does not exist", folder), false);
+            }
+            string file = Path.Combine(folder, "quarantine.xml");
             if (!File.Exists(file))
             {
                 return new XElement("Quarantine");

@@ -1046,9 +1046,9 @@ namespace MEC.ML.QuarFilterManager
 
         date = monday.ToString("MM/dd/yyyy", DateTimeFormatInfo.InvariantInfo);
 
-        // The start and end conditions are joined under an OR expression. Start is the Monday, end
-        // is today.
-        QuarComplexFilter complexKeywordFilter = new QuarComplexFilter(EXPRESSIONOPERATORS.OR);
+        // The start and end conditions are joined under an AND expression, so the week runs from
+        // Monday to today.
+        QuarComplexFilter complexKeywordFilter = new QuarComplexFilter(EXPRESSIONOPERATORS.AND);
         QuarSimpleFilter filter = new QuarSimpleFilter("ItemDeliveryDatePart", FILTEROPERATORS.GTE, date);
         complexKeywordFilter.addCondition(filter);
 
