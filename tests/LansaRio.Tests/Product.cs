@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using MEC.ConfigurationServices;
+using Stubs;
+using Xunit;
+
+namespace LansaRio.Tests
+{
+    /// <summary>
+    /// The stand-in product for the Switchboard's tests: installed anew, services running, in
+    /// the test's process so that the registry it reads is the one written. The program's data
+    /// files in the current directory are put back as built.
+    /// </summary>
+    public static class Product
+    {
+        public static readonly string Folder = ProductSetup.DefaultFolder;
+        private static readonly string[] DataFiles = { "RemotingPorts.xml", "Services.xml", "MECProcesses.xml", "registrykey.ini" };
+
+        static Product()
+        {
+            // The program registers these from LansaRio.exe.config; a process registers them once.
+            ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+            RemotingConfiguration.RegisterWellKnownClientType(typeof(ConfigurationService), "tcp://localhost:9091/ConfigurationService");
+            RemotingConfiguration.RegisterWellKnownClientType(typeof(SelraNix.ML.MECS.Configuration), "tcp://localhost:9091/AntispamConfiguration");
+            Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(typeof(Product).Assembly.Location);
+            foreach (string file in DataFiles)
+            {
+                System.IO.File.Copy(file, file + ".built", true);
+            }
+        }
+
+        public static void Install(string exchange = "2013")
+        {
+            foreach (string file in DataFiles)
+            {
+                System.IO.File.Copy(file + ".built", file, true);
+            }
+            ProductSetup.Install(Folder, exchange, false);
+            ProductSetup.StartServices();
+        }
+
+        public static string Path(params string[] path)
+        {
+            return System.IO.Path.Combine(Folder, System.IO.Path.Combine(path));
+        }
+    }
+
+    [CollectionDefinition("Switchboard", DisableParallelization = true)]
+    public class SwitchboardCollection
+    {
+    }
+}
