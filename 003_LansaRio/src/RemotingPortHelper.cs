@@ -54,7 +54,9 @@ namespace LansaRio
                             // Try to start the service
                             if (!serviceHelper.StartService(srvRunning.ServiceName))
                             {
+                                // A service that cannot start keeps this state; its port is not checked.
                                 this.mecRemotingPorts.PortList[i].PortState = RemotingPortState.ServiceFail;
+                                continue;
                             }
                             else
                             {

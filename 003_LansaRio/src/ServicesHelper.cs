@@ -13,7 +13,7 @@ namespace LansaRio
     internal class ServicesHelper
     {
         private const string CATEGORY = "Switchboard";
-        private static readonly TimeSpan timeout = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan timeout = TimeSpan.FromSeconds(30);
         private Services services = new Services();
 
         internal ServicesHelper(bool loadServices)

@@ -105,6 +105,10 @@ namespace System.ServiceProcess
                 File.Delete(StateFile);
                 return;
             }
+            if (!File.Exists(image))
+            {
+                throw new InvalidOperationException(string.Format("Cannot start service {0} on computer '.'.", ServiceName), new System.ComponentModel.Win32Exception(2));
+            }
             // Started apart from the caller, as the service manager does: the caller's input and
             // output are not handed on.
             string runtime = Path.ChangeExtension(image, null);

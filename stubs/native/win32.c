@@ -267,14 +267,20 @@ static uint32_t owner_of(unsigned long inode)
     return pid;
 }
 
-static int by_local_endpoint(const void *a, const void *b)
+static int by_endpoints(const void *a, const void *b)
 {
     const TCP_ROW *x = &((const ENTRY *)a)->row, *y = &((const ENTRY *)b)->row;
     uint32_t ax = ntohl(x->localAddr), ay = ntohl(y->localAddr);
     uint16_t px = ntohs((uint16_t)x->localPort), py = ntohs((uint16_t)y->localPort);
+    uint32_t rx = ntohl(x->remoteAddr), ry = ntohl(y->remoteAddr);
+    uint16_t qx = ntohs((uint16_t)x->remotePort), qy = ntohs((uint16_t)y->remotePort);
     if (ax != ay)
         return ax < ay ? -1 : 1;
-    return px < py ? -1 : (px > py ? 1 : 0);
+    if (px != py)
+        return px < py ? -1 : 1;
+    if (rx != ry)
+        return rx < ry ? -1 : 1;
+    return qx < qy ? -1 : (qx > qy ? 1 : 0);
 }
 
 uint32_t GetExtendedTcpTable(void *table, uint32_t *size, int sorted, uint32_t family, int tableClass, uint32_t reserved)
@@ -322,7 +328,7 @@ uint32_t GetExtendedTcpTable(void *table, uint32_t *size, int sorted, uint32_t f
     for (size_t i = 0; i < count; i++)
         entries[i].row.owningPid = entries[i].inode ? owner_of(entries[i].inode) : 0;
     if (sorted)
-        qsort(entries, count, sizeof(ENTRY), by_local_endpoint);
+        qsort(entries, count, sizeof(ENTRY), by_endpoints);
     *(uint32_t *)table = (uint32_t)count;
     for (size_t i = 0; i < count; i++)
         memcpy((char *)table + sizeof(uint32_t) + i * sizeof(TCP_ROW), &entries[i].row, sizeof(TCP_ROW));

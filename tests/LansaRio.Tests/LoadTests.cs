@@ -16,7 +16,7 @@ namespace LansaRio.Tests
         {
             Product.Install("2013");
             File.WriteAllText(Product.Path("Data", "product.config"), "<appSettings><add key=\"SourceArchives\" value=\"1\" /></appSettings>");
-            using (UiThread ui = new UiThread())
+            using (UiThread ui = UiThread.Begin())
             {
                 SwitchBoardForm form = ui.Run(() => new SwitchBoardForm());
                 Settings settings = ui.Run(() => form.Handle != System.IntPtr.Zero ? new Settings(form) : null);
@@ -56,7 +56,7 @@ namespace LansaRio.Tests
             {
                 config.SetValue("SourceArchives", 1);
             }
-            using (UiThread ui = new UiThread())
+            using (UiThread ui = UiThread.Begin())
             {
                 SwitchBoardForm form = ui.Run(() => new SwitchBoardForm());
                 Assert.True(ui.Run(() => form.Handle != System.IntPtr.Zero && new Settings(form).Load()));

@@ -12,7 +12,7 @@ namespace LansaRio.Tests
     /// <summary>
     /// The stand-in product for the Switchboard's tests: installed anew, services running, in
     /// the test's process so that the registry it reads is the one written. The program's data
-    /// files in the current directory are put back as built.
+    /// files in the current directory are put back as the repository has them.
     /// </summary>
     public static class Product
     {
@@ -26,17 +26,18 @@ namespace LansaRio.Tests
             RemotingConfiguration.RegisterWellKnownClientType(typeof(ConfigurationService), "tcp://localhost:9091/ConfigurationService");
             RemotingConfiguration.RegisterWellKnownClientType(typeof(SelraNix.ML.MECS.Configuration), "tcp://localhost:9091/AntispamConfiguration");
             Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(typeof(Product).Assembly.Location);
-            foreach (string file in DataFiles)
-            {
-                System.IO.File.Copy(file, file + ".built", true);
-            }
         }
 
         public static void Install(string exchange = "2013")
         {
+            string program = Environment.CurrentDirectory;
+            while (!System.IO.File.Exists(System.IO.Path.Combine(program, "MEC.sln")))
+            {
+                program = System.IO.Path.GetDirectoryName(program);
+            }
             foreach (string file in DataFiles)
             {
-                System.IO.File.Copy(file + ".built", file, true);
+                System.IO.File.Copy(System.IO.Path.Combine(program, "003_LansaRio", file), file, true);
             }
             ProductSetup.Install(Folder, exchange, false);
             ProductSetup.StartServices();

@@ -8,24 +8,40 @@ using System.Windows.Forms;
 namespace LansaRio.Tests
 {
     /// <summary>
-    /// A thread with a Windows Forms message loop for a test's windows. Message boxes shown on it
-    /// are answered as a user would: the texts are kept in Messages, and each box gets the next
-    /// of Answers, else Yes or OK.
+    /// The thread with a Windows Forms message loop for the tests' windows: one for the process,
+    /// as in the program, since Mono posts every worker's completion to the first such thread.
+    /// A test borrows it with Begin and gives it back with Dispose, which closes the test's
+    /// windows. Message boxes shown on it are answered as a user would: the texts are kept in
+    /// Messages, and each box gets the next of Answers, else Yes or OK.
     /// </summary>
     public sealed class UiThread : IDisposable
     {
         public readonly List<string> Messages = new List<string>();
         public readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
-        private readonly Thread thread;
+        private static readonly object sharing = new object();
+        private static UiThread shared;
+        private readonly HashSet<Form> answered = new HashSet<Form>();
         private readonly ManualResetEvent ready = new ManualResetEvent(false);
         private Control marshal;
 
-        public UiThread()
+        private UiThread()
         {
-            thread = new Thread(Loop) { IsBackground = true };
+            Thread thread = new Thread(Loop) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.WaitOne();
+        }
+
+        public static UiThread Begin()
+        {
+            // Made here rather than by a static initializer, whose lock the thread would wait on.
+            lock (sharing)
+            {
+                shared = shared ?? new UiThread();
+            }
+            shared.Messages.Clear();
+            shared.Answers.Clear();
+            return shared;
         }
 
         public T Run<T>(Func<T> work)
@@ -56,14 +72,13 @@ namespace LansaRio.Tests
 
         public void Dispose()
         {
-            try
+            Run(() =>
             {
-                marshal.BeginInvoke((MethodInvoker)Application.ExitThread);
-            }
-            catch (InvalidOperationException)
-            {
-            }
-            thread.Join(10000);
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    form.Dispose();
+                }
+            });
         }
 
         private void Loop()
@@ -76,13 +91,21 @@ namespace LansaRio.Tests
             answer.Tick += (sender, e) => AnswerMessageBoxes();
             answer.Start();
             ready.Set();
-            Application.Run();
+            // The program's Application.Exit ends a loop; the thread goes on with the next test.
+            while (true)
+            {
+                Application.Run();
+            }
         }
 
         private void AnswerMessageBoxes()
         {
             foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
             {
+                if (!answered.Add(box))
+                {
+                    continue;
+                }
                 Button[] buttons = (Button[])box.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                 string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                 lock (Messages)

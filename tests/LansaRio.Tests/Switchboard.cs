@@ -1,0 +1,110 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml.Linq;
+using Microsoft.Win32;
+
+namespace LansaRio.Tests
+{
+    /// <summary>
+    /// The Switchboard opened as the program opens it, and the states of the machine a test sets
+    /// up for it.
+    /// </summary>
+    public static class Switchboard
+    {
+        /// <summary>
+        /// Creates the main window and runs its Load handler, as Application.Run does.
+        /// </summary>
+        public static SwitchBoardForm Open(UiThread ui)
+        {
+            return ui.Run(() =>
+            {
+                SwitchBoardForm form = new SwitchBoardForm();
+                IntPtr handle = form.Handle;
+                form.SwitchBoardForm_Load(null, null);
+                return form;
+            });
+        }
+
+        /// <summary>
+        /// Opens the Switchboard and waits for the remoting ports check to light the services.
+        /// </summary>
+        public static SwitchBoardForm OpenChecked(UiThread ui)
+        {
+            SwitchBoardForm form = Open(ui);
+            ui.WaitFor(() => Screen.Light(form.picBoxAVUpdater) != "None");
+            return form;
+        }
+
+        /// <summary>
+        /// Sets a service's port in the program's RemotingPorts.xml (0 Backend, 1 Attendant, 2 AV
+        /// Updater), and optionally its process name.
+        /// </summary>
+        public static void RemotingPort(int index, int port, string process = null)
+        {
+            XDocument ports = XDocument.Load("RemotingPorts.xml");
+            XElement entry = ports.Root.Element("PortList").Elements("RemotingPort").ElementAt(index);
+            entry.Element("PORT").Value = port.ToString();
+            if (process != null)
+            {
+                entry.Element("PROCESS").Value = process;
+            }
+            ports.Save("RemotingPorts.xml");
+        }
+
+        private static XElement ElementAt(this System.Collections.Generic.IEnumerable<XElement> elements, int index)
+        {
+            return System.Linq.Enumerable.ElementAt(elements, index);
+        }
+
+        /// <summary>
+        /// Points a service's definition at a program that is not there, so it cannot start.
+        /// </summary>
+        public static void Unstartable(string service)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + service, true))
+            {
+                key.SetValue("ImagePath", Product.Path("Missing", "Missing.exe"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// A port on this machine held by the test's process, which accepts connections and closes
+    /// them at once.
+    /// </summary>
+    public sealed class HeldPort : IDisposable
+    {
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly Thread accept;
+
+        public HeldPort()
+        {
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            accept = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        listener.AcceptSocket().Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // The listener stopped.
+                }
+            }) { IsBackground = true };
+            accept.Start();
+        }
+
+        public int Port { get; private set; }
+
+        public void Dispose()
+        {
+            listener.Stop();
+        }
+    }
+}
