@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.IO;
 using System.Configuration;
@@ -1409,9 +1410,9 @@ namespace LansaRio
                     return true;
                 }
 
-                // Changing the child list while enumerating it makes the foreach throw, so a file
-                // with a listener to toggle ends in the catch and is not saved.
-                foreach (XmlNode xnTrace in xNodes[0].ChildNodes)
+                // The listeners are walked in a copy of the child list: removing the node being
+                // enumerated would end the walk at the first listener changed.
+                foreach (XmlNode xnTrace in xNodes[0].ChildNodes.Cast<XmlNode>().ToList())
                 {
                     switch (xnTrace.NodeType)
                     {

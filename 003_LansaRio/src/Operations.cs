@@ -1032,7 +1032,7 @@ namespace LansaRio
                     string configfileBackup = string.Format("{0}{1}", configfile, ".rpc"); // *.rpc backup file.
                     try
                     {
-                        System.IO.File.Copy(remotingPorts.ConfigFileList[i], configfileBackup, true);
+                        System.IO.File.Copy(configfile, configfileBackup, true);
                         FileAttributes fileAttribu = System.IO.File.GetAttributes(configfileBackup);
                         // The read-only attribute is cleared on the backup, so a later overwrite
                         // or delete of it does not fail.

@@ -30,7 +30,8 @@ namespace Stubs
         /// <param name="product">The product folder; IIS and Exchange go into inetsrv and ExchangeServer two levels above it.</param>
         /// <param name="exchange">2013, 2010, 2007, 2003, 2000, or none for IIS alone.</param>
         /// <param name="gfiDirectory">Whether the directory settings name the GFI Directory stand-in.</param>
-        public static void Install(string product, string exchange, bool gfiDirectory)
+        /// <param name="switchboard">The Switchboard's build folder, whose files go into the product's SwitchBoard folder.</param>
+        public static void Install(string product, string exchange, bool gfiDirectory, string switchboard = null)
         {
             string[] versions = { "none", "2000", "2003", "2007", "2010", "2013" };
             int modexch = Array.IndexOf(versions, exchange);
@@ -67,6 +68,14 @@ namespace Stubs
             Hosts(product, iis, exchangeServer);
             Registry(product, exchange, iis, exchangeServer);
             DirectorySettings(product, gfiDirectory);
+            if (switchboard != null)
+            {
+                Directory.CreateDirectory(Path.Combine(product, "SwitchBoard"));
+                foreach (string file in Directory.GetFiles(switchboard))
+                {
+                    File.Copy(file, Path.Combine(product, "SwitchBoard", Path.GetFileName(file)));
+                }
+            }
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace LansaRio.Tests
             {
                 System.IO.File.Copy(System.IO.Path.Combine(program, "003_LansaRio", file), file, true);
             }
-            ProductSetup.Install(Folder, exchange, false);
+            ProductSetup.Install(Folder, exchange, false, System.IO.Path.Combine(program, "003_LansaRio", "bin", "Debug", "net48"));
             ProductSetup.StartServices();
         }
 

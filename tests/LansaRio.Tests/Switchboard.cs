@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -14,15 +15,14 @@ namespace LansaRio.Tests
     public static class Switchboard
     {
         /// <summary>
-        /// Creates the main window and runs its Load handler, as Application.Run does.
+        /// Creates and shows the main window, which loads it, as Application.Run does.
         /// </summary>
         public static SwitchBoardForm Open(UiThread ui)
         {
             return ui.Run(() =>
             {
                 SwitchBoardForm form = new SwitchBoardForm();
-                IntPtr handle = form.Handle;
-                form.SwitchBoardForm_Load(null, null);
+                form.Show();
                 return form;
             });
         }
@@ -35,6 +35,17 @@ namespace LansaRio.Tests
             SwitchBoardForm form = Open(ui);
             ui.WaitFor(() => Screen.Light(form.picBoxAVUpdater) != "None");
             return form;
+        }
+
+        /// <summary>
+        /// Clicks Apply (or OK) and waits until the save, the reload and its ports check are done;
+        /// when the values are refused nothing starts and it returns at once.
+        /// </summary>
+        public static void Save(UiThread ui, SwitchBoardForm form, bool ok = false)
+        {
+            ui.Run(() => (ok ? form.btnOK : form.btnApply).PerformClick());
+            ui.WaitFor(() => !System.Windows.Forms.Application.OpenForms.OfType<StatusForm>().Any()
+                && (form.IsDisposed || (form.btnCancel.Enabled && form.lblPortAVUpdater.Text == "AV Updater Service")), 300);
         }
 
         /// <summary>
