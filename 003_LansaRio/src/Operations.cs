@@ -632,7 +632,7 @@ namespace LansaRio
 
                     if (!status)
                     {
-                        ManageError(msg);
+                        ManageError(msgErr);
                         break;
                     }
                     OpProgress();

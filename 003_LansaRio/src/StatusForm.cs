@@ -32,6 +32,20 @@ namespace LansaRio
             }
         }
 
+        /// <summary>
+        /// Hide and Visible are also set from the worker (Operations.ManageError); the window is
+        /// shown and hidden on its own thread.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            if (IsHandleCreated && InvokeRequired)
+            {
+                Invoke(new Action<bool>(SetVisibleCore), value);
+                return;
+            }
+            base.SetVisibleCore(value);
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && components != null)

@@ -433,12 +433,10 @@ namespace LansaRio
         private void BtnMteSpecifyUserAccount_Click( object sender, EventArgs e )
         {
             // Starts the wizard with "movetoexch". MteExisting reads the stored account when the
-            // wizard exits.
-            using( Process proc = System.Diagnostics.Process.Start("e2k7wiz.exe", "movetoexch" ) )
-            {
-                proc.EnableRaisingEvents = true;
-                proc.Exited += new EventHandler( MteExisting );
-            }
+            // wizard exits; disposing the process here would stop its Exited event.
+            Process proc = System.Diagnostics.Process.Start( "e2k7wiz.exe", "movetoexch" );
+            proc.EnableRaisingEvents = true;
+            proc.Exited += new EventHandler( MteExisting );
         }
 
         private void MteExisting(object sender, EventArgs e)

@@ -68,6 +68,10 @@ namespace Stubs
             Hosts(product, iis, exchangeServer);
             Registry(product, exchange, iis, exchangeServer);
             DirectorySettings(product, gfiDirectory);
+            // The product's tools: the SMTP event sink tool of each product and the Exchange wizard.
+            string here = Path.GetDirectoryName(typeof(ProductSetup).Assembly.Location);
+            File.Copy(Path.Combine(here, "sinkadmin.exe"), Path.Combine(product, "Antispam", "sinkadmin.exe"));
+            File.Copy(Path.Combine(here, "sinkadmin.exe"), Path.Combine(product, "EmailSecurity", "sinkadmin.exe"));
             if (switchboard != null)
             {
                 Directory.CreateDirectory(Path.Combine(product, "SwitchBoard"));
@@ -75,6 +79,7 @@ namespace Stubs
                 {
                     File.Copy(file, Path.Combine(product, "SwitchBoard", Path.GetFileName(file)));
                 }
+                File.Copy(Path.Combine(here, "e2k7wiz.exe"), Path.Combine(product, "SwitchBoard", "e2k7wiz.exe"));
             }
         }
 

@@ -11,8 +11,8 @@ namespace LansaRio.Tests
 {
     /// <summary>
     /// The stand-in product for the Switchboard's tests: installed anew, services running, in
-    /// the test's process so that the registry it reads is the one written. The program's data
-    /// files in the current directory are put back as the repository has them.
+    /// the test's process so that the registry it reads is the one written. The Switchboard runs
+    /// from the product's SwitchBoard folder, its data files as the repository has them.
     /// </summary>
     public static class Product
     {
@@ -25,21 +25,21 @@ namespace LansaRio.Tests
             ChannelServices.RegisterChannel(new TcpClientChannel(), false);
             RemotingConfiguration.RegisterWellKnownClientType(typeof(ConfigurationService), "tcp://localhost:9091/ConfigurationService");
             RemotingConfiguration.RegisterWellKnownClientType(typeof(SelraNix.ML.MECS.Configuration), "tcp://localhost:9091/AntispamConfiguration");
-            Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(typeof(Product).Assembly.Location);
         }
 
         public static void Install(string exchange = "2013")
         {
-            string program = Environment.CurrentDirectory;
+            string program = System.IO.Path.GetDirectoryName(typeof(Product).Assembly.Location);
             while (!System.IO.File.Exists(System.IO.Path.Combine(program, "MEC.sln")))
             {
                 program = System.IO.Path.GetDirectoryName(program);
             }
+            ProductSetup.Install(Folder, exchange, false, System.IO.Path.Combine(program, "003_LansaRio", "bin", "Debug", "net48"));
+            Environment.CurrentDirectory = Path("SwitchBoard");
             foreach (string file in DataFiles)
             {
                 System.IO.File.Copy(System.IO.Path.Combine(program, "003_LansaRio", file), file, true);
             }
-            ProductSetup.Install(Folder, exchange, false, System.IO.Path.Combine(program, "003_LansaRio", "bin", "Debug", "net48"));
             ProductSetup.StartServices();
         }
 

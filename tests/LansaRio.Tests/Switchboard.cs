@@ -43,7 +43,30 @@ namespace LansaRio.Tests
         /// </summary>
         public static void Save(UiThread ui, SwitchBoardForm form, bool ok = false)
         {
-            ui.Run(() => (ok ? form.btnOK : form.btnApply).PerformClick());
+            Click(ui, form, ok ? form.btnOK : form.btnApply);
+        }
+
+        /// <summary>
+        /// Opens the button's tab and clicks it, as the user does (a button on a hidden tab takes
+        /// no click), and waits as Save does unless told not to.
+        /// </summary>
+        public static void Click(UiThread ui, SwitchBoardForm form, System.Windows.Forms.Button button, bool wait = true)
+        {
+            ui.Run(() =>
+            {
+                for (System.Windows.Forms.Control parent = button.Parent; parent != null; parent = parent.Parent)
+                {
+                    if (parent is System.Windows.Forms.TabPage)
+                    {
+                        form.tabcontrol.SelectedTab = (System.Windows.Forms.TabPage)parent;
+                    }
+                }
+                button.PerformClick();
+            });
+            if (!wait)
+            {
+                return;
+            }
             ui.WaitFor(() => !System.Windows.Forms.Application.OpenForms.OfType<StatusForm>().Any()
                 && (form.IsDisposed || (form.btnCancel.Enabled && form.lblPortAVUpdater.Text == "AV Updater Service")), 300);
         }

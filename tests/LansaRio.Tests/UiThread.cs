@@ -76,7 +76,13 @@ namespace LansaRio.Tests
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    form.Dispose();
+                    // Closed as the user closes it, which stops the program's background checks
+                    // from updating the window; a window that refuses is disposed.
+                    form.Close();
+                    if (!form.IsDisposed)
+                    {
+                        form.Dispose();
+                    }
                 }
             });
         }
