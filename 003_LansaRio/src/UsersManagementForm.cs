@@ -20,13 +20,20 @@ namespace LansaRio
         {
             InitializeComponent();
             this.caller = caller;
-            this.hlp = hlp;
         }
 
         /// <summary>
         /// In SMTP mode users are known by their e-mail address, otherwise by their account.
         /// </summary>
-        internal bool SmtpMode { get; set; }
+        internal bool SmtpMode
+        {
+            get { return smtpMode; }
+            set
+            {
+                smtpMode = value;
+                listUsers.Columns[1].Text = value ? Resources.RES_EmailCol : "Account";
+            }
+        }
 
         internal void BtnAddState(bool state)
         {
@@ -89,7 +96,7 @@ namespace LansaRio
 
             // listUsers
             listUsers.Columns.Add(Resources.RES_DisplayNameCol, 200);
-            listUsers.Columns.Add(Resources.RES_EmailCol, 220);
+            listUsers.Columns.Add("Account", 220);
             listUsers.FullRowSelect = true;
             listUsers.Location = new Point(12, 12);
             listUsers.Name = "listUsers";
@@ -129,10 +136,10 @@ namespace LansaRio
 
         private const string CATEGORY = "Switchboard";
         private readonly SwitchBoardForm caller;
-        private readonly Helpers hlp;
+        private bool smtpMode;
         private IContainer components = null;
-        private ListView listUsers;
-        private Button btnAdd;
-        private Button btnClose;
+        internal ListView listUsers;
+        internal Button btnAdd;
+        internal Button btnClose;
     }
 }
