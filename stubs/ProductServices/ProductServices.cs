@@ -389,6 +389,7 @@ namespace MEC.RemotingActivator
     public class RemotingActivator
     {
         private const string Namespace = "urn:mec:remoting-client-settings";
+        private static readonly object registering = new object();
 
         public object GetObject(Type type)
         {
@@ -402,9 +403,13 @@ namespace MEC.RemotingActivator
             {
                 throw new InvalidOperationException(string.Format("{0} names no URL for {1}.", file, type.FullName));
             }
-            if (ChannelServices.GetChannel("tcp") == null)
+            // FilterHandler's folder counts ask from two threads at once.
+            lock (registering)
             {
-                ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+                if (ChannelServices.GetChannel("tcp") == null)
+                {
+                    ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+                }
             }
             return Activator.GetObject(type, url);
         }

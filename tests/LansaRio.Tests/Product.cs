@@ -49,8 +49,11 @@ namespace LansaRio.Tests
         }
     }
 
+    /// <summary>
+    /// The Switchboard's tests share one UI thread, ended when the last of them is done.
+    /// </summary>
     [CollectionDefinition("Switchboard", DisableParallelization = true)]
-    public class SwitchboardCollection
+    public class SwitchboardCollection : ICollectionFixture<UiThread.Ending>
     {
     }
 }

@@ -22,11 +22,13 @@ namespace LansaRio.Tests
         private static UiThread shared;
         private readonly HashSet<Form> answered = new HashSet<Form>();
         private readonly ManualResetEvent ready = new ManualResetEvent(false);
+        private readonly Thread thread;
         private Control marshal;
+        private bool ending;
 
         private UiThread()
         {
-            Thread thread = new Thread(Loop) { IsBackground = true };
+            thread = new Thread(Loop) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.WaitOne();
@@ -42,6 +44,30 @@ namespace LansaRio.Tests
             shared.Messages.Clear();
             shared.Answers.Clear();
             return shared;
+        }
+
+        /// <summary>
+        /// Ends the loop and its thread, which Mono cannot abort safely when it unloads the
+        /// tests' domain.
+        /// </summary>
+        public sealed class Ending : IDisposable
+        {
+            public void Dispose()
+            {
+                lock (sharing)
+                {
+                    if (shared != null)
+                    {
+                        shared.Run(() =>
+                        {
+                            shared.ending = true;
+                            Application.ExitThread();
+                        });
+                        shared.thread.Join(TimeSpan.FromSeconds(30));
+                        shared = null;
+                    }
+                }
+            }
         }
 
         public T Run<T>(Func<T> work)
@@ -98,10 +124,12 @@ namespace LansaRio.Tests
             answer.Start();
             ready.Set();
             // The program's Application.Exit ends a loop; the thread goes on with the next test.
-            while (true)
+            while (!ending)
             {
                 Application.Run();
             }
+            answer.Dispose();
+            marshal.Dispose();
         }
 
         private void AnswerMessageBoxes()
