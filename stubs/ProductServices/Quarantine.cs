@@ -592,7 +592,7 @@ namespace SelraNix.ML.QSS
             string data = Encoding.Unicode.GetString(Convert.FromBase64String(condition.Element("Data").Value));
             int order = field == "ItemDeliveryDatePart"
                 ? item.Received.Date.CompareTo(DateTime.ParseExact(data, "MM/dd/yyyy", CultureInfo.InvariantCulture))
-                : string.Compare(item.Field("item" + field.Substring(4).ToLowerInvariant()), data, StringComparison.OrdinalIgnoreCase);
+                : string.Compare(item.Field(field), data, StringComparison.OrdinalIgnoreCase);
             switch ((string)condition.Element("Operator").Attribute("type"))
             {
                 case "GTE":

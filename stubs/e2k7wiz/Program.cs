@@ -9,9 +9,9 @@ namespace E2k7Wiz
     using System;
     using System.Drawing;
     using System.IO;
-    using System.Linq;
     using System.Windows.Forms;
     using System.Xml.Linq;
+    using MEC.Sid;
     using Microsoft.Win32;
 
     internal static class Program
@@ -55,8 +55,7 @@ namespace E2k7Wiz
 
         private static string ProductFolder()
         {
-            string iniFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registrykey.ini");
-            string key = File.ReadAllLines(iniFile).Select(l => l.Trim()).First(l => l.StartsWith("usekey=", StringComparison.OrdinalIgnoreCase)).Substring("usekey=".Length);
+            string key = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registrykey.ini")).Read("registrykey", "usekey");
             using (RegistryKey product = Registry.LocalMachine.OpenSubKey(key))
             {
                 return (string)product.GetValue("Path");

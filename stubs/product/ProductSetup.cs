@@ -264,7 +264,10 @@ namespace Stubs
             return new XElement(ns + "Component", new XElement(ns + "Type", type), new XElement(ns + "URL", string.Format("tcp://localhost:{0}/{1}", port, objectUri)));
         }
 
-        private static XElement Item(string id, int shortId, string user, string recipients, DateTime received, string server, string module, string subject, string sender)
+        /// <summary>
+        /// An item of a quarantine store file.
+        /// </summary>
+        public static XElement Item(string id, int shortId, string user, string recipients, DateTime received, string server, string module, string subject, string sender)
         {
             return new XElement("Item", new XAttribute("Id", id), new XAttribute("ShortId", shortId), new XAttribute("User", user),
                 new XAttribute("Recipients", recipients), new XAttribute("Received", received.ToString("s")), new XAttribute("Server", server),
@@ -294,9 +297,8 @@ namespace Stubs
                 Item("{7D2A1B3C-0003-4E6F-8B20-4F7C2A3B0003}", 3, "", "carol@corp.local", now.Date.AddDays(-12).AddHours(16), "EXCH02", "4", "Photos.scr", "friend@mail.example")
             ).Save(Path.Combine(product, "EmailSecurity", "QuarStoreFB", "quarantine.xml"));
 
-            string promoMalware = new XElement("Condition", new XAttribute("type", "simple"), new XElement("Field", new XAttribute("name", "ItemSender")),
-                new XElement("Operator", new XAttribute("type", "EQUAL")), new XElement("Data", Convert.ToBase64String(Encoding.Unicode.GetBytes("promo@deals.example"))))
-                .ToString(SaveOptions.DisableFormatting);
+            string promoMalware = new SelraNix.ML.QSS.QuarSimpleFilter("ItemSender", SelraNix.ML.QSS.FILTEROPERATORS.EQUAL, "promo@deals.example")
+                .ToXml().ToString(SaveOptions.DisableFormatting);
             new XElement("SearchFolders",
                 Folder("{A1B2C3D4-0001-4000-8000-000000000001}", "Alice", true, 7, promoMalware,
                     "<FilterDefinitionXML><Recipients><string>alice@corp.local</string></Recipients><CustomDateRange>All</CustomDateRange></FilterDefinitionXML>"),
@@ -305,7 +307,10 @@ namespace Stubs
             ).Save(Path.Combine(product, "Backend", "Data", "SearchFolders.xml"));
         }
 
-        private static XElement Folder(string id, string name, bool autoPurge, int interval, string filterDefString, string spamFilterDefString)
+        /// <summary>
+        /// A saved search folder of the Backend.
+        /// </summary>
+        public static XElement Folder(string id, string name, bool autoPurge, int interval, string filterDefString, string spamFilterDefString)
         {
             return new XElement("Folder", new XAttribute("Id", id), new XAttribute("Name", name), new XAttribute("AutoPurge", autoPurge),
                 new XAttribute("AutoPurgeInterval", interval), new XElement("FilterDefString", filterDefString), new XElement("SpamFilterDefString", spamFilterDefString));
@@ -405,22 +410,30 @@ namespace Stubs
             Values(ServicesKey + "MSExchangeTransportLogSearch", "DisplayName", "Microsoft Exchange Transport Log Search", "DependOnService", new[] { "MSExchangeTransport" });
         }
 
-        /// <summary>
-        /// Data/ADSettings.xml, its password written as the GFICrypto stand-in reads it.
-        /// </summary>
         private static void DirectorySettings(string product, bool gfi)
         {
-            new XElement("ADSettings",
+            File.WriteAllText(Path.Combine(product, "Data", "ADSettings.xml"), gfi
+                ? DirectorySettingsXml("localhost", 50389, "gfisvc", "Gfi#Service1", true, true)
+                : DirectorySettingsXml("localhost", 389, @"CORP\Administrator", "Admin#Pass1", false, true));
+        }
+
+        /// <summary>
+        /// The text of Data/ADSettings.xml for a remote directory, its password written as the
+        /// GFICrypto stand-in reads it.
+        /// </summary>
+        public static string DirectorySettingsXml(string server, int port, string username, string password, bool gfiDirectory, bool directDC)
+        {
+            return new XElement("ADSettings",
                 new XElement("IsLocalAD", false),
                 new XElement("RemoteAD",
-                    new XElement("Server", "localhost"),
-                    new XElement("Username", gfi ? "gfisvc" : @"CORP\Administrator"),
-                    new XElement("Password", Encrypt(gfi ? "Gfi#Service1" : "Admin#Pass1")),
-                    new XElement("Port", gfi ? 50389 : 389),
+                    new XElement("Server", server),
+                    new XElement("Username", username),
+                    new XElement("Password", Encrypt(password)),
+                    new XElement("Port", port),
                     new XElement("IsSSL", false),
-                    new XElement("DirectDC", true),
-                    new XElement("IsGFIDirectory", gfi))
-            ).Save(Path.Combine(product, "Data", "ADSettings.xml"));
+                    new XElement("DirectDC", directDC),
+                    new XElement("IsGFIDirectory", gfiDirectory))
+            ).ToString();
         }
 
         /// <summary>

@@ -87,11 +87,6 @@ namespace LansaRio.Tests
             ports.Save("RemotingPorts.xml");
         }
 
-        private static XElement ElementAt(this System.Collections.Generic.IEnumerable<XElement> elements, int index)
-        {
-            return System.Linq.Enumerable.ElementAt(elements, index);
-        }
-
         /// <summary>
         /// Points a service's definition at a program that is not there, so it cannot start.
         /// </summary>

@@ -89,7 +89,7 @@ namespace MEC.Sid.Tests
             {
                 Assert.Equal(Alice, GetSID(@"CORP\alice"));
                 string file = Path.Combine(settings.Folder, "Data", "ADSettings.xml");
-                File.WriteAllText(file, DirectorySettings.Xml("localhost", 389, @"CORP\Administrator", "wrong", false, true));
+                File.WriteAllText(file, Stubs.ProductSetup.DirectorySettingsXml("localhost", 389, @"CORP\Administrator", "wrong", false, true));
                 File.SetLastWriteTime(file, DateTime.Now.AddMinutes(1));
 
                 Assert.Equal(Alice, GetSID(@"CORP\alice"));

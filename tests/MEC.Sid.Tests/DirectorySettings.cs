@@ -63,15 +63,7 @@ namespace MEC.Sid.Tests
 
         public static DirectorySettings Remote(string server, int port, string username, string password, bool gfiDirectory, bool directDC)
         {
-            return new DirectorySettings(Xml(server, port, username, password, gfiDirectory, directDC));
-        }
-
-        public static string Xml(string server, int port, string username, string password, bool gfiDirectory, bool directDC)
-        {
-            return string.Format(
-                "<ADSettings><IsLocalAD>false</IsLocalAD><RemoteAD><Server>{0}</Server><Username>{1}</Username><Password>{2}</Password>" +
-                "<Port>{3}</Port><IsSSL>false</IsSSL><DirectDC>{4}</DirectDC><IsGFIDirectory>{5}</IsGFIDirectory></RemoteAD></ADSettings>",
-                server, username, ProductSetup.Encrypt(password), port, directDC.ToString().ToLower(), gfiDirectory.ToString().ToLower());
+            return new DirectorySettings(ProductSetup.DirectorySettingsXml(server, port, username, password, gfiDirectory, directDC));
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using SelraNix.ML.QSS;
 using SelraNix.ML.QuarFilterManager;
 using Xunit;
 using static QuarFilterManager.Tests.Store;
+using static Stubs.ProductSetup;
 
 namespace QuarFilterManager.Tests
 {

@@ -5,6 +5,7 @@ using SelraNix.ML.Quar;
 using Xunit;
 using static QuarFilterManager.Tests.QuarJobTests;
 using static QuarFilterManager.Tests.Store;
+using static Stubs.ProductSetup;
 
 namespace QuarFilterManager.Tests
 {

@@ -38,9 +38,7 @@ namespace QuarFilterManager.Tests
         public static XElement Item(int shortId, DateTime received, string user = "U1", string recipients = "alice@corp.local", string server = "EXCH01",
             string module = "2", string subject = "Offer", string sender = "promo@deals.example")
         {
-            return new XElement("Item", new XAttribute("Id", "{00000000-0000-0000-0000-" + shortId.ToString("D12") + "}"), new XAttribute("ShortId", shortId),
-                new XAttribute("User", user), new XAttribute("Recipients", recipients), new XAttribute("Received", received.ToString("s")),
-                new XAttribute("Server", server), new XAttribute("Module", module), new XAttribute("Subject", subject), new XAttribute("Sender", sender));
+            return ProductSetup.Item("{00000000-0000-0000-0000-" + shortId.ToString("D12") + "}", shortId, user, recipients, received, server, module, subject, sender);
         }
 
         /// <summary>
@@ -57,12 +55,6 @@ namespace QuarFilterManager.Tests
         public static void Malware(params XElement[] items)
         {
             new XElement("Quarantine", items).Save(Path.Combine(MalwareFolder, "quarantine.xml"));
-        }
-
-        public static XElement Folder(string id, string name, bool autoPurge, int interval, string filterDefString, string spamFilterDefString)
-        {
-            return new XElement("Folder", new XAttribute("Id", id), new XAttribute("Name", name), new XAttribute("AutoPurge", autoPurge),
-                new XAttribute("AutoPurgeInterval", interval), new XElement("FilterDefString", filterDefString), new XElement("SpamFilterDefString", spamFilterDefString));
         }
 
         public static void Folders(params XElement[] folders)
