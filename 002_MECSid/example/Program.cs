@@ -32,6 +32,7 @@ namespace MEC.Sid.Example
             Show("D4  GetAllNonTrustedMailboxes", () => GetAllNonTrustedMailboxes());
             Show("D5  GetDomain", () => GetDomain(sid));
             Show("D5  GetNameFromSid", () => GetNameFromSid(sid, true));
+            Show("D5  GetNameFromSid, local account", () => GetNameFromSid("S-1-5-21-3000000001-3000000002-3000000003-1001", false));
             Show("D5  GetDisplayNameFromSid", () => GetDisplayNameFromSid(sid));
             Show("D5  GetDomainAndUserNameFromSid", () => GetDomainAndUserNameFromSid(sid));
             Show("D6  GetAllDomains", () => GetAllDomains());

@@ -239,23 +239,29 @@ namespace System.DirectoryServices.AccountManagement
         public static LocalAccount Find(string name)
         {
             string user = name.Contains("\\") ? name.Substring(name.IndexOf('\\') + 1) : name;
+            return All().FirstOrDefault(account => string.Equals(account.Name, user, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Every account of the file; none without it.
+        /// </summary>
+        public static IEnumerable<LocalAccount> All()
+        {
             string file = Path.Combine(Path.GetDirectoryName(typeof(LocalAccount).Assembly.Location), "local-accounts");
             if (!File.Exists(file))
             {
-                return null;
+                return new LocalAccount[0];
             }
             return File.ReadAllLines(file)
                 .Where(line => !line.StartsWith("#") && line.Split(':').Length >= 3)
                 .Select(line => line.Split(':'))
-                .Where(fields => string.Equals(fields[0], user, StringComparison.OrdinalIgnoreCase))
                 .Select(fields => new LocalAccount
                 {
                     Name = fields[0],
                     Password = fields[1],
                     Sid = fields[2],
                     Groups = fields.Length > 3 ? fields[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList() : new List<string>(),
-                })
-                .FirstOrDefault();
+                });
         }
     }
 }

@@ -6,16 +6,22 @@
 // to the server's default naming context, a user name that is not a DN is looked up (user
 // principal name, sAMAccountName or cn) before the bind, a filter wrapped in redundant
 // parentheses is accepted, and objectSid values in a filter may be written as SID strings.
-// Only the LDAP:// provider exists; WinNT:// and IIS:// paths fail as on a machine without them.
+// Beside it, two other providers as far as the project calls them: WinNT://machine, whose children
+// are the machine's local accounts from the file that the AccountManagement stand-in reads, and
+// IIS://localhost/SmtpSvc/1/EventManager/EventTypes/{event}/bindings/{binding}, an event binding
+// of the SMTP service that the IIS stand-in keeps (<smtpsvc><binding eventType id sink/>).
 namespace System.DirectoryServices
 {
     using System.Collections;
     using System.Collections.Generic;
+    using System.DirectoryServices.AccountManagement;
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Security.Principal;
     using System.Text;
     using System.Text.RegularExpressions;
+    using System.Xml.Linq;
+    using IISVirtualDirectory;
     using Novell.Directory.Ldap;
 
     [Flags]
@@ -73,12 +79,21 @@ namespace System.DirectoryServices
         public AuthenticationTypes AuthenticationType { get; set; }
 
         /// <summary>
-        /// The relative name of the entry, such as "CN=Users".
+        /// The relative name of the entry, such as "CN=Users"; for a WinNT:// or IIS:// entry the
+        /// last part of its path.
         /// </summary>
         public string Name
         {
             get
             {
+                if (IisPath.Handles(Path))
+                {
+                    return IisPath.Binding(Path);
+                }
+                if (WinNTPath.Handles(Path))
+                {
+                    return WinNTPath.Parse(Path).Name;
+                }
                 string dn = Dn;
                 return dn.Length == 0 ? string.Empty : dn.Split(',')[0];
             }
@@ -88,6 +103,10 @@ namespace System.DirectoryServices
         {
             get
             {
+                if (WinNTPath.Handles(Path))
+                {
+                    return new PropertyCollection("objectSid", Ldap.Binary(new SecurityIdentifier(WinNTPath.Parse(Path).Account.Sid)));
+                }
                 LdapPath path = LdapPath.Parse(Path);
                 string dn = path.IsRootDse ? string.Empty : Dn;
                 LdapEntry entry = Ldap.Search(Connection, dn, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "*", "+" }, 1).FirstOrDefault();
@@ -159,6 +178,14 @@ namespace System.DirectoryServices
 
         public IEnumerator GetEnumerator()
         {
+            if (WinNTPath.Handles(parent.Path))
+            {
+                foreach (LocalAccount account in WinNTPath.Parse(parent.Path).Account == null ? LocalAccount.All() : new LocalAccount[0])
+                {
+                    yield return new DirectoryEntry(parent.Path.TrimEnd('/') + "/" + account.Name);
+                }
+                yield break;
+            }
             LdapPath path = LdapPath.Parse(parent.Path);
             foreach (LdapEntry child in Ldap.Search(parent.Connection, parent.Dn, LdapConnection.SCOPE_ONE, "(objectClass=*)", new[] { "1.1" }, 0))
             {
@@ -180,6 +207,11 @@ namespace System.DirectoryServices
                     values[attribute.Name] = new PropertyValueCollection(Ldap.Values(attribute));
                 }
             }
+        }
+
+        internal PropertyCollection(string propertyName, object value)
+        {
+            values[propertyName] = new PropertyValueCollection(new[] { value });
         }
 
         public PropertyValueCollection this[string propertyName]
@@ -406,6 +438,70 @@ namespace System.DirectoryServices
     }
 
     /// <summary>
+    /// A WinNT://machine[/account] path; the machine is this one, whatever its name.
+    /// </summary>
+    internal class WinNTPath
+    {
+        public string Machine;
+        public LocalAccount Account;
+
+        public string Name
+        {
+            get { return Account == null ? Machine : Account.Name; }
+        }
+
+        public static bool Handles(string path)
+        {
+            return path != null && path.StartsWith("WinNT://", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// An account that the machine does not have fails as ADSI does.
+        /// </summary>
+        public static WinNTPath Parse(string path)
+        {
+            string[] parts = path.Substring("WinNT://".Length).TrimEnd('/').Split('/');
+            WinNTPath result = new WinNTPath { Machine = parts[0] };
+            if (parts.Length > 1 && (result.Account = LocalAccount.Find(parts[1])) == null)
+            {
+                throw new COMException("The user name could not be found.", unchecked((int)0x800708AD));
+            }
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// An IIS://localhost/SmtpSvc/1/EventManager/EventTypes/{event}/bindings/{binding} path.
+    /// </summary>
+    internal static class IisPath
+    {
+        private static readonly Regex BindingPath = new Regex(@"^IIS://localhost/SmtpSvc/1/EventManager/EventTypes/([^/]+)/bindings/([^/]+)$", RegexOptions.IgnoreCase);
+
+        public static bool Handles(string path)
+        {
+            return path != null && path.StartsWith("IIS://", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The id of the binding that the path names; a binding the SMTP service does not hold
+        /// fails as ADSI does.
+        /// </summary>
+        public static string Binding(string path)
+        {
+            Match match = BindingPath.Match(path);
+            XElement smtp = match.Success ? XDocument.Load(IISVirDir.ConfigFile).Root.Element("smtpsvc") : null;
+            XElement binding = smtp == null ? null : smtp.Elements("binding").FirstOrDefault(b =>
+                string.Equals((string)b.Attribute("eventType"), match.Groups[1].Value, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals((string)b.Attribute("id"), match.Groups[2].Value, StringComparison.OrdinalIgnoreCase));
+            if (binding == null)
+            {
+                throw new COMException("The system cannot find the path specified.", unchecked((int)0x80070003));
+            }
+            return (string)binding.Attribute("id");
+        }
+    }
+
+    /// <summary>
     /// The LDAP work shared by the directory stand-ins.
     /// </summary>
     internal static class Ldap
@@ -570,11 +666,16 @@ namespace System.DirectoryServices
             }
             return Regex.Replace(filter, @"\((objectSid|msExchMasterAccountSid)=(S-1-[0-9-]+)\)", match =>
             {
-                SecurityIdentifier sid = new SecurityIdentifier(match.Groups[2].Value);
-                byte[] bytes = new byte[sid.BinaryLength];
-                sid.GetBinaryForm(bytes, 0);
+                byte[] bytes = Binary(new SecurityIdentifier(match.Groups[2].Value));
                 return string.Format("({0}={1})", match.Groups[1].Value, string.Concat(bytes.Select(b => "\\" + b.ToString("X2"))));
             }, RegexOptions.IgnoreCase);
+        }
+
+        public static byte[] Binary(SecurityIdentifier sid)
+        {
+            byte[] bytes = new byte[sid.BinaryLength];
+            sid.GetBinaryForm(bytes, 0);
+            return bytes;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace IISVirtualDirectory
             this.trace = trace;
         }
 
-        private static string ConfigFile
+        internal static string ConfigFile
         {
             get
             {

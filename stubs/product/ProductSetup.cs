@@ -72,6 +72,13 @@ namespace Stubs
             string here = Path.GetDirectoryName(typeof(ProductSetup).Assembly.Location);
             File.Copy(Path.Combine(here, "sinkadmin.exe"), Path.Combine(product, "Antispam", "sinkadmin.exe"));
             File.Copy(Path.Combine(here, "sinkadmin.exe"), Path.Combine(product, "EmailSecurity", "sinkadmin.exe"));
+            // Before Exchange 2007 e-mail processing is left on: each product's sink bound to the
+            // SMTP service by its own sinkadmin.
+            if (exchange == "2003" || exchange == "2000")
+            {
+                BindSink(Path.Combine(product, "Antispam"), "sinkadmin.exe.jdb");
+                BindSink(Path.Combine(product, "EmailSecurity"), "sinkadmin.ini");
+            }
             if (switchboard != null)
             {
                 Directory.CreateDirectory(Path.Combine(product, "SwitchBoard"));
@@ -119,6 +126,30 @@ namespace Stubs
                 }
                 catch (Exception)
                 {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs the sinkadmin of a product folder, which writes the bindings file there.
+        /// </summary>
+        private static void BindSink(string folder, string bindingsFile)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(folder, "sinkadmin.exe"), "/install " + bindingsFile)
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            using (Process sinkadmin = Process.Start(start))
+            {
+                sinkadmin.StandardOutput.ReadToEnd();
+                string error = sinkadmin.StandardError.ReadToEnd();
+                sinkadmin.WaitForExit();
+                if (sinkadmin.ExitCode != 0)
+                {
+                    throw new InvalidOperationException("sinkadmin failed in " + folder + ": " + error);
                 }
             }
         }

@@ -23,10 +23,14 @@ namespace LansaRio.Tests
             get { return Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Product.Folder)), "ExchangeServer", "TransportRoles", "Shared", "agents.config"); }
         }
 
+        private static string SitesFile
+        {
+            get { return Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Product.Folder)), "inetsrv", "config", "applicationHost.config"); }
+        }
+
         private static string[] SmtpSinks()
         {
-            string sites = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Product.Folder)), "inetsrv", "config", "applicationHost.config");
-            XElement smtp = XDocument.Load(sites).Root.Element("smtpsvc");
+            XElement smtp = XDocument.Load(SitesFile).Root.Element("smtpsvc");
             return smtp == null ? new string[0] : smtp.Elements("binding").Select(b => Path.GetFileName(((string)b.Attribute("sink")).TrimEnd('/'))).OrderBy(s => s).ToArray();
         }
 
@@ -65,23 +69,22 @@ namespace LansaRio.Tests
             using (UiThread ui = UiThread.Begin())
             {
                 SwitchBoardForm form = Switchboard.OpenChecked(ui);
-                // Before Exchange 2007 the light comes from the IIS:// directory provider, which
-                // Mono lacks; the buttons are given as the user would find them.
-                ui.Run(() => form.btnEnableProductProc.Enabled = true);
+                ui.WaitFor(() => Screen.Light(form.picBoxProductProc) == "Green" && form.btnDisableProductProc.Enabled && !form.btnEnableProductProc.Enabled);
+                Switchboard.Click(ui, form, form.btnDisableProductProc);
+                Assert.Empty(SmtpSinks());
+                Assert.True(File.Exists(Product.Path("EmailSecurity", "sinkadmin.ini")));
+                Assert.Null(VirusScanLibrary());
+                Assert.Single(ui.Messages);
+                ui.WaitFor(() => Screen.Light(form.picBoxProductProc) == "Red" && form.btnEnableProductProc.Enabled && !form.btnDisableProductProc.Enabled);
+
+                ui.Messages.Clear();
                 Switchboard.Click(ui, form, form.btnEnableProductProc);
                 Assert.Equal(new[] { "Antispam", "EmailSecurity" }, SmtpSinks());
                 Assert.Contains("BindingGUID=", File.ReadAllText(Product.Path("Antispam", "sinkadmin.exe.jdb")));
                 Assert.Contains("BindingGUID=", File.ReadAllText(Product.Path("EmailSecurity", "sinkadmin.ini")));
                 Assert.Equal(Product.Path("EmailSecurity", "vespa_x64.dll"), VirusScanLibrary());
                 Assert.Single(ui.Messages);
-
-                ui.Messages.Clear();
-                ui.Run(() => form.btnDisableProductProc.Enabled = true);
-                Switchboard.Click(ui, form, form.btnDisableProductProc);
-                Assert.Empty(SmtpSinks());
-                Assert.True(File.Exists(Product.Path("EmailSecurity", "sinkadmin.ini")));
-                Assert.Null(VirusScanLibrary());
-                Assert.Single(ui.Messages);
+                ui.WaitFor(() => Screen.Light(form.picBoxProductProc) == "Green" && form.btnDisableProductProc.Enabled);
             }
         }
 
@@ -93,12 +96,16 @@ namespace LansaRio.Tests
             {
                 key.SetValue("Library", "/opt/OtherVendor/scanner.dll");
             }
+            // Processing off: a binding that the SMTP service no longer holds turns the light red.
+            XDocument iis = XDocument.Load(SitesFile);
+            iis.Root.Element("smtpsvc").Elements("binding").Remove();
+            iis.Save(SitesFile);
             File.Delete(Product.Path("Antispam", "sinkadmin.exe"));
             File.Delete(Product.Path("EmailSecurity", "sinkadmin.exe"));
             using (UiThread ui = UiThread.Begin())
             {
                 SwitchBoardForm form = Switchboard.OpenChecked(ui);
-                ui.Run(() => form.btnEnableProductProc.Enabled = true);
+                ui.WaitFor(() => Screen.Light(form.picBoxProductProc) == "Red" && form.btnEnableProductProc.Enabled);
                 Switchboard.Click(ui, form, form.btnEnableProductProc);
                 Assert.Equal(new[] { Resources.MSG_EnableME_Error, Resources.MSG_EnableMSEC_Error }, ui.Messages.Skip(1));
             }

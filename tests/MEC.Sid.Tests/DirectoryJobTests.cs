@@ -84,6 +84,13 @@ namespace MEC.Sid.Tests
         }
 
         [Fact]
+        public void LocalSidGivesTheLocalAccountsName()
+        {
+            Assert.Equal("localuser", GetNameFromSid("S-1-5-21-3000000001-3000000002-3000000003-1001", false));
+            Assert.Equal(string.Empty, GetNameFromSid("S-1-5-21-3000000001-3000000002-3000000003-9999", false));
+        }
+
+        [Fact]
         public void DomainsAndNamingContexts()
         {
             using (DirectorySettings.Corp())
