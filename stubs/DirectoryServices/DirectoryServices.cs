@@ -20,6 +20,7 @@ namespace System.DirectoryServices
     using System.Security.Principal;
     using System.Text;
     using System.Text.RegularExpressions;
+    using System.Threading;
     using System.Xml.Linq;
     using IISVirtualDirectory;
     using Novell.Directory.Ldap;
@@ -49,8 +50,6 @@ namespace System.DirectoryServices
 
     public class DirectoryEntry : IDisposable
     {
-        private LdapConnection connection;
-
         public DirectoryEntry()
         {
             AuthenticationType = AuthenticationTypes.Secure;
@@ -109,7 +108,7 @@ namespace System.DirectoryServices
                 }
                 LdapPath path = LdapPath.Parse(Path);
                 string dn = path.IsRootDse ? string.Empty : Dn;
-                LdapEntry entry = Ldap.Search(Connection, dn, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "*", "+" }, 1).FirstOrDefault();
+                LdapEntry entry = Search(dn, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "*", "+" }, 1).FirstOrDefault();
                 return new PropertyCollection(entry);
             }
         }
@@ -120,18 +119,20 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// The bound connection, opened on first use.
+        /// Searches on a connection of its own, bound as the entry's user and ended before the
+        /// search returns, so that no connection outlives the call, disposed entry or not.
         /// </summary>
-        internal LdapConnection Connection
+        internal List<LdapEntry> Search(string baseDn, int scope, string filter, string[] attributes, int limit)
         {
-            get
+            LdapPath path = LdapPath.Parse(Path);
+            LdapConnection connection = Ldap.Open(path.Host, path.Port, Username, Password);
+            try
             {
-                if (connection == null)
-                {
-                    LdapPath path = LdapPath.Parse(Path);
-                    connection = Ldap.Open(path.Host, path.Port, Username, Password);
-                }
-                return connection;
+                return Ldap.Search(connection, baseDn, scope, filter, attributes, limit);
+            }
+            finally
+            {
+                Ldap.Close(connection);
             }
         }
 
@@ -151,7 +152,7 @@ namespace System.DirectoryServices
                 {
                     return path.Dn;
                 }
-                LdapEntry rootDse = Ldap.Search(Connection, string.Empty, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "defaultNamingContext" }, 1).FirstOrDefault();
+                LdapEntry rootDse = Search(string.Empty, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "defaultNamingContext" }, 1).FirstOrDefault();
                 LdapAttribute context = rootDse == null ? null : rootDse.getAttribute("defaultNamingContext");
                 return context == null ? string.Empty : context.StringValue;
             }
@@ -159,11 +160,6 @@ namespace System.DirectoryServices
 
         public void Dispose()
         {
-            if (connection != null)
-            {
-                Ldap.Close(connection);
-                connection = null;
-            }
         }
     }
 
@@ -187,7 +183,7 @@ namespace System.DirectoryServices
                 yield break;
             }
             LdapPath path = LdapPath.Parse(parent.Path);
-            foreach (LdapEntry child in Ldap.Search(parent.Connection, parent.Dn, LdapConnection.SCOPE_ONE, "(objectClass=*)", new[] { "1.1" }, 0))
+            foreach (LdapEntry child in parent.Search(parent.Dn, LdapConnection.SCOPE_ONE, "(objectClass=*)", new[] { "1.1" }, 0))
             {
                 yield return new DirectoryEntry(path.WithDn(child.DN), parent.Username, parent.Password, parent.AuthenticationType);
             }
@@ -310,7 +306,7 @@ namespace System.DirectoryServices
             string[] attributes = propertiesToLoad == null || propertiesToLoad.Length == 0 ? new[] { "*" } : propertiesToLoad;
             int scope = SearchScope == SearchScope.Base ? LdapConnection.SCOPE_BASE : SearchScope == SearchScope.OneLevel ? LdapConnection.SCOPE_ONE : LdapConnection.SCOPE_SUB;
             LdapPath path = LdapPath.Parse(SearchRoot.Path);
-            return Ldap.Search(SearchRoot.Connection, SearchRoot.Dn, scope, Ldap.NormalizeFilter(Filter), attributes, limit)
+            return SearchRoot.Search(SearchRoot.Dn, scope, Ldap.NormalizeFilter(Filter), attributes, limit)
                 .Select(entry => new SearchResult(path.WithDn(entry.DN), entry))
                 .ToList();
         }
@@ -539,18 +535,26 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// Disconnects; the Novell client can fail while its reader thread stops, which leaves the
-        /// connection closed all the same.
+        /// Ends a connection so that the client's reader thread ends on its own: the unbind makes
+        /// the server close the connection, the reader meets the end of the stream and shuts the
+        /// connection down, and only then does Disconnect run. Disconnect alone aborts the reader
+        /// and closes its socket from this thread, which the reader can meet with an exception
+        /// that ends the process.
         /// </summary>
         public static void Close(LdapConnection connection)
         {
-            try
+            if (connection.Connected)
             {
-                connection.Disconnect();
+                try
+                {
+                    connection.SendRequest(new LdapUnbindRequest(null), null);
+                }
+                catch (LdapException)
+                {
+                }
+                SpinWait.SpinUntil(() => !connection.Connected, TimeSpan.FromSeconds(10));
             }
-            catch (Exception)
-            {
-            }
+            connection.Disconnect();
         }
 
         /// <summary>
