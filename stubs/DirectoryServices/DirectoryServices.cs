@@ -93,7 +93,7 @@ namespace System.DirectoryServices
                 {
                     return WinNTPath.Parse(Path).Name;
                 }
-                string dn = Dn;
+                string dn = Dn(null);
                 return dn.Length == 0 ? string.Empty : dn.Split(',')[0];
             }
         }
@@ -106,9 +106,7 @@ namespace System.DirectoryServices
                 {
                     return new PropertyCollection("objectSid", Ldap.Binary(new SecurityIdentifier(WinNTPath.Parse(Path).Account.Sid)));
                 }
-                LdapPath path = LdapPath.Parse(Path);
-                string dn = path.IsRootDse ? string.Empty : Dn;
-                LdapEntry entry = Search(dn, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "*", "+" }, 1).FirstOrDefault();
+                LdapEntry entry = Search(LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "*", "+" }, 1).FirstOrDefault();
                 return new PropertyCollection(entry);
             }
         }
@@ -119,16 +117,24 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// Searches on a connection of its own, bound as the entry's user and ended before the
-        /// search returns, so that no connection outlives the call, disposed entry or not.
+        /// Searches from the entry's DN, found on the same connection.
         /// </summary>
-        internal List<LdapEntry> Search(string baseDn, int scope, string filter, string[] attributes, int limit)
+        internal List<LdapEntry> Search(int scope, string filter, string[] attributes, int limit)
+        {
+            return OnConnection(connection => Ldap.Search(connection, Dn(connection), scope, filter, attributes, limit));
+        }
+
+        /// <summary>
+        /// Runs the work on a connection of its own, bound as the entry's user and ended before
+        /// the work returns, so that no connection outlives the call, disposed entry or not.
+        /// </summary>
+        private T OnConnection<T>(Func<LdapConnection, T> work)
         {
             LdapPath path = LdapPath.Parse(Path);
             LdapConnection connection = Ldap.Open(path.Host, path.Port, Username, Password);
             try
             {
-                return Ldap.Search(connection, baseDn, scope, filter, attributes, limit);
+                return work(connection);
             }
             finally
             {
@@ -137,25 +143,27 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// The DN of the path; a path that names no DN means the default naming context.
+        /// The DN of the path; a path that names no DN means the default naming context, read on
+        /// the connection given, or on one of its own when none is.
         /// </summary>
-        internal string Dn
+        private string Dn(LdapConnection connection)
         {
-            get
+            LdapPath path = LdapPath.Parse(Path);
+            if (path.IsRootDse)
             {
-                LdapPath path = LdapPath.Parse(Path);
-                if (path.IsRootDse)
-                {
-                    return string.Empty;
-                }
-                if (path.Dn.Length > 0)
-                {
-                    return path.Dn;
-                }
-                LdapEntry rootDse = Search(string.Empty, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "defaultNamingContext" }, 1).FirstOrDefault();
-                LdapAttribute context = rootDse == null ? null : rootDse.getAttribute("defaultNamingContext");
-                return context == null ? string.Empty : context.StringValue;
+                return string.Empty;
             }
+            if (path.Dn.Length > 0)
+            {
+                return path.Dn;
+            }
+            if (connection == null)
+            {
+                return OnConnection(Dn);
+            }
+            LdapEntry rootDse = Ldap.Search(connection, string.Empty, LdapConnection.SCOPE_BASE, "(objectClass=*)", new[] { "defaultNamingContext" }, 1).FirstOrDefault();
+            LdapAttribute context = rootDse == null ? null : rootDse.getAttribute("defaultNamingContext");
+            return context == null ? string.Empty : context.StringValue;
         }
 
         public void Dispose()
@@ -183,7 +191,7 @@ namespace System.DirectoryServices
                 yield break;
             }
             LdapPath path = LdapPath.Parse(parent.Path);
-            foreach (LdapEntry child in parent.Search(parent.Dn, LdapConnection.SCOPE_ONE, "(objectClass=*)", new[] { "1.1" }, 0))
+            foreach (LdapEntry child in parent.Search(LdapConnection.SCOPE_ONE, "(objectClass=*)", new[] { "1.1" }, 0))
             {
                 yield return new DirectoryEntry(path.WithDn(child.DN), parent.Username, parent.Password, parent.AuthenticationType);
             }
@@ -306,7 +314,7 @@ namespace System.DirectoryServices
             string[] attributes = propertiesToLoad == null || propertiesToLoad.Length == 0 ? new[] { "*" } : propertiesToLoad;
             int scope = SearchScope == SearchScope.Base ? LdapConnection.SCOPE_BASE : SearchScope == SearchScope.OneLevel ? LdapConnection.SCOPE_ONE : LdapConnection.SCOPE_SUB;
             LdapPath path = LdapPath.Parse(SearchRoot.Path);
-            return SearchRoot.Search(SearchRoot.Dn, scope, Ldap.NormalizeFilter(Filter), attributes, limit)
+            return SearchRoot.Search(scope, Ldap.NormalizeFilter(Filter), attributes, limit)
                 .Select(entry => new SearchResult(path.WithDn(entry.DN), entry))
                 .ToList();
         }
