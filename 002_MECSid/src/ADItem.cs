@@ -39,11 +39,11 @@ namespace MEC.Sid
       {
         if (string.IsNullOrWhiteSpace(this.DistinguishedName))
           return string.Empty;
-        // Skips past the first "DC" plus the following "=" (3 characters), so
+        // Skips past the first "DC=" (3 characters), so
         // "CN=Ann,OU=Staff,DC=corp,DC=example,DC=com" gives "corp,DC=example,DC=com", then
-        // "corp.example.com". A "DC" earlier in the path, such as inside a name, is matched first.
-        // A path with no "DC" gives IndexOf -1, so the substring starts at 2.
-        int num = this.DistinguishedName.IndexOf("DC") + 3;
+        // "corp.example.com". A name such as "CN=DC01" holds no "DC=", so it is not matched.
+        // A path with no "DC=" gives IndexOf -1, so the substring starts at 2.
+        int num = this.DistinguishedName.IndexOf("DC=") + 3;
         return this.DistinguishedName.Substring(num).Replace(",DC=", ".");
       }
     }

@@ -21,13 +21,13 @@ namespace LansaRio
 
 			// Assumes the document's second top-level node (after the XML declaration) holds the
 			// plugin entries, and that a Path child is the first or second child of each entry. An
-			// entry with no child throws.
+			// element with no child throws; comments and other non-element nodes are skipped.
 			foreach (XmlNode node in doc.ChildNodes[1])
 			{
 				XmlNode nodePath = null;
-				if (node.ChildNodes[0].Name == "Path")
+				if (node.NodeType == XmlNodeType.Element && node.ChildNodes[0].Name == "Path")
 					nodePath = node.ChildNodes[0];
-				else if (node.ChildNodes[1].Name == "Path")
+				else if (node.NodeType == XmlNodeType.Element && node.ChildNodes[1].Name == "Path")
 					nodePath = node.ChildNodes[1];
 
 				// The path match ignores case. Only the first matching entry is changed.
@@ -51,7 +51,7 @@ namespace LansaRio
 			foreach (XmlNode node in doc.ChildNodes[1])
 			{
 				XmlNode nodePath = null;
-				// Unlike SetOption, comments and other non-element nodes are skipped.
+				// As in SetOption, comments and other non-element nodes are skipped.
 				if (node.NodeType == XmlNodeType.Element && node.ChildNodes[0].Name == "Path")
 					nodePath = node.ChildNodes[0];
 				else if (node.NodeType == XmlNodeType.Element && node.ChildNodes[1].Name == "Path")

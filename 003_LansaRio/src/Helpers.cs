@@ -224,7 +224,10 @@ namespace LansaRio
                     {
                         // The Virus scan key doesn't exist, let's add,
 
-                        Key = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\MSExchangeIS", true).CreateSubKey("VirusScan");
+                        using (RegistryKey storeKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\MSExchangeIS", true))
+                        {
+                            Key = storeKey.CreateSubKey("VirusScan");
+                        }
                         Key.SetValue("EnableScanDeletion", 1);
                         Key.SetValue("ScanningThreads", 3);
                         // The value name carries a trailing space, so it is stored as a distinct
@@ -244,6 +247,7 @@ namespace LansaRio
                     // Setting ReloadNow makes the store pick up the new Library and flags; it is
                     // written last so the reload sees every value set above it.
                     Key.SetValue("ReloadNow", 1);
+                    Key.Close();
                 }
 
                 return true;
@@ -308,15 +312,15 @@ namespace LansaRio
             {
                 Trace.WriteLine("Deleting debug logs...", CATEGORY);
                 logFiles = new List<string>();
-                // If any one folder is missing or empty, GetFiles throws and the method returns
-                // false before deleting anything.
-                logFiles.AddRange(Directory.GetFiles(this.DebugFolder));
-                logFiles.AddRange(Directory.GetFiles(this.DebugMEFolder));
-                logFiles.AddRange(Directory.GetFiles(this.DebugMSECFolder));
-                logFiles.AddRange(Directory.GetFiles(this.DebugWwwConfFolder));
-                logFiles.AddRange(Directory.GetFiles(this.DebugActionsFolder));
-                logFiles.AddRange(Directory.GetFiles(this.DebugAttendantFolder));
-                logFiles.AddRange(Directory.GetFiles(this.DebugBackendFolder));
+                // A folder that is missing, or whose registry value is, gives no files, so the
+                // other folders are still emptied.
+                logFiles.AddRange(GetLogFiles(this.DebugFolder));
+                logFiles.AddRange(GetLogFiles(this.DebugMEFolder));
+                logFiles.AddRange(GetLogFiles(this.DebugMSECFolder));
+                logFiles.AddRange(GetLogFiles(this.DebugWwwConfFolder));
+                logFiles.AddRange(GetLogFiles(this.DebugActionsFolder));
+                logFiles.AddRange(GetLogFiles(this.DebugAttendantFolder));
+                logFiles.AddRange(GetLogFiles(this.DebugBackendFolder));
 
                 foreach (string log in logFiles)
                 {
@@ -341,6 +345,20 @@ namespace LansaRio
                 Trace.WriteLine("Error: " + ex.Message, CATEGORY);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The files of a debug log folder, or none when the folder or its registry value is
+        /// missing.
+        /// </summary>
+        private string[] GetLogFiles(string folder)
+        {
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+            {
+                Trace.WriteLine(string.Format("Warning: Debug log folder not found: {0}", folder), CATEGORY);
+                return new string[0];
+            }
+            return Directory.GetFiles(folder);
         }
 
         /// <summary>
@@ -371,15 +389,17 @@ namespace LansaRio
                     Trace.WriteLine(string.Format("Checking SMTP Binding: {0}", bindingPath), CATEGORY);
                     try
                     {
-                        DirectoryEntry de = new DirectoryEntry(bindingPath);
-                        // The first binding whose entry name differs, or that cannot be bound,
-                        // ends the check with false; true needs every listed binding to exist.
-                        if (de.Name.CompareTo(bindingGUID) != 0)
+                        using (DirectoryEntry de = new DirectoryEntry(bindingPath))
                         {
-                            return false;
+                            // The first binding whose entry name differs, or that cannot be bound,
+                            // ends the check with false; true needs every listed binding to exist.
+                            if (de.Name.CompareTo(bindingGUID) != 0)
+                            {
+                                return false;
+                            }
+                            else
+                                Trace.WriteLine("SMTP Binding Exists", CATEGORY);
                         }
-                        else
-                            Trace.WriteLine("SMTP Binding Exists", CATEGORY);
                     }
 
                     catch //no such binding
@@ -817,9 +837,10 @@ namespace LansaRio
             StringBuilder sb = new StringBuilder();
             try
             {
-                // FileMode.Open with the default share mode fails on a file another process holds
-                // for writing; the error leaves the result empty.
-                using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                // The file is opened for reading only, so a read-only file can be hashed. The
+                // default share mode fails on a file another process holds for writing; the error
+                // leaves the result empty.
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     MD5 md5 = new MD5CryptoServiceProvider();
                     hash = md5.ComputeHash(fs);
@@ -1294,7 +1315,7 @@ namespace LansaRio
         {
             string ret = string.Empty;
             string[] pathParts = path.Split(Path.DirectorySeparatorChar);
-            int upToIndex = 0;
+            int upToIndex = -1;
             for (int i = 0; i < pathParts.Length; i++)
             {
                 if (string.Equals(pathParts[i], product, StringComparison.InvariantCultureIgnoreCase) ||
@@ -1308,9 +1329,9 @@ namespace LansaRio
                 }
             }
 
-            // Zero means no segment matched, but also a match at index 1 (for example
-            // "D:\MailSecurity"); both cases keep the whole path instead.
-            if (upToIndex == 0)
+            // -1 means no segment matched, and the whole path is kept instead. A match at index 1
+            // (for example "D:\MailSecurity") gives the drive root.
+            if (upToIndex == -1)
                 upToIndex = pathParts.Length - 1;
 
             for (int i = 0; i <= upToIndex; i++)
@@ -1377,6 +1398,7 @@ namespace LansaRio
         internal bool SetManagedTracingSettings(string sAppConfigFile, bool bEnableTracing)
         {
             string sXPath = @"//configuration/system.diagnostics/trace/listeners";
+            XmlTextReader xReader = null;
             try
             {
 
@@ -1391,8 +1413,8 @@ namespace LansaRio
 
                 XmlDocument xDoc = new XmlDocument();
                 // The reader holds the file open until Close; it is always closed before Save,
-                // which writes back to the same path.
-                XmlTextReader xReader = new XmlTextReader(sAppConfigFile);
+                // which writes back to the same path, and on an error.
+                xReader = new XmlTextReader(sAppConfigFile);
                 xReader.XmlResolver = null;
                 xDoc.Load(xReader);
 
@@ -1454,6 +1476,8 @@ namespace LansaRio
             catch (Exception ex)
             {
                 Trace.WriteLine("Error: " + ex.Message, CATEGORY);
+                if (xReader != null)
+                    xReader.Close();
                 return false;
             }
         }

@@ -774,9 +774,10 @@ namespace LansaRio
                     {
                         OpMessage(Properties.Resources.RES_EnableMSEC);
                         Trace.WriteLine("*** OPERATION: Enabling VSAPI processing ***", CATEGORY);
-                        // The result of this write is not acted on.
                         if (!hlp.WriteVSAPIRegistryEntry(true))
-                        { }
+                        {
+                            ManageError(Properties.Resources.MSG_InternalError);
+                        }
                     }
                 }
                 else if (opt.DisableMSECProcessing == true)
@@ -786,7 +787,10 @@ namespace LansaRio
                     {
                         OpMessage(Properties.Resources.RES_DisableMSEC);
                         Trace.WriteLine("*** OPERATION: Disabling VSAPI processing ***", CATEGORY);
-                        hlp.WriteVSAPIRegistryEntry(false);
+                        if (!hlp.WriteVSAPIRegistryEntry(false))
+                        {
+                            ManageError(Properties.Resources.MSG_InternalError);
+                        }
                     }
                 }
             }
@@ -1050,10 +1054,10 @@ namespace LansaRio
                     }
                 }
 
-                // RemotingPortsLoad and RemotingPorts are matched by index. Index 0 is the backend
-                // port and index 1 is the Attendant port, as shown where they are handed to the
-                // caller below.
-                for (int i = 0; i < opt.RemotingPortsLoad.Count; i++)
+                // RemotingPortsLoad and RemotingPorts are matched by index, over the pairs both
+                // hold. Index 0 is the backend port and index 1 is the Attendant port, as shown
+                // where they are handed to the caller below.
+                for (int i = 0; i < Math.Min(opt.RemotingPortsLoad.Count, opt.RemotingPorts.Count); i++)
                 {
                     if (opt.RemotingPortsLoad[i] != opt.RemotingPorts[i])
                     {
@@ -1109,7 +1113,7 @@ namespace LansaRio
                             }
                         }
                         // Reverting the ports back in the registry.
-                        for (int i = 0; i < opt.RemotingPortsLoad.Count; i++)
+                        for (int i = 0; i < Math.Min(opt.RemotingPortsLoad.Count, opt.RemotingPorts.Count); i++)
                         {
                             if (opt.RemotingPortsLoad[i] != opt.RemotingPorts[i])
                             {
@@ -1194,14 +1198,12 @@ namespace LansaRio
                     // own port.
                     if (pftrainingPort == currentPort)
                     {
-                        // Build new URI with new port
-                        UriBuilder newURI = new UriBuilder();
+                        // Build new URI with new port; user info, path and query are kept
+                        UriBuilder newURI = new UriBuilder(pfTraingUri);
                         newURI.Scheme = pfTraingUri.Scheme;
                         newURI.Host = pfTraingUri.Host;
                         // Old and new Port
                         newURI.Port = targetPort;
-                        // Getting query and path
-                        newURI.Path = pfTraingUri.PathAndQuery;
 
                         // Writing along all the bits and pieces of the Remoting Port switch so that we can roll out all those changes
                         // in case there was a registry write failure, in which case there was a likely chance that config files had
@@ -1353,9 +1355,9 @@ namespace LansaRio
 
                 //Copy all the files & Replaces any files with the same name
                 foreach (string newPath in Directory.GetFiles(diMeQuarStoreLocation.FullName, @"*.*", SearchOption.AllDirectories))
-                    File.Copy(newPath, newPath.Replace(diMeQuarStoreLocation.FullName, diMeQuarStoreLocationNew.FullName));
+                    File.Copy(newPath, newPath.Replace(diMeQuarStoreLocation.FullName, diMeQuarStoreLocationNew.FullName), true);
                 foreach (string newPath in Directory.GetFiles(diMsecQuarStoreLocation.FullName, @"*.*", SearchOption.AllDirectories))
-                    File.Copy(newPath, newPath.Replace(diMsecQuarStoreLocation.FullName, diMsecQuarStoreLocationNew.FullName));
+                    File.Copy(newPath, newPath.Replace(diMsecQuarStoreLocation.FullName, diMsecQuarStoreLocationNew.FullName), true);
 
                 // Both stores are always marked for path persistence after a successful plain
                 // move.
@@ -1715,11 +1717,12 @@ namespace LansaRio
         /// <returns>Status</returns>
         private bool SwitchCassiniHost(String path, bool pEnabled)
         {
+            XmlTextReader xmlReader = null;
             try
             {
                 OpProgress();
                 XmlDocument xmlDoc = new XmlDocument();
-                XmlTextReader xmlReader = new XmlTextReader(Path.Combine(path, "Data\\asettings.xml"));
+                xmlReader = new XmlTextReader(Path.Combine(path, "Data\\asettings.xml"));
                 // A null resolver stops the reader from fetching external DTDs or entities while
                 // the file is loaded.
                 xmlReader.XmlResolver = null;
@@ -1748,6 +1751,8 @@ namespace LansaRio
             catch (Exception e)
             {
                 Trace.WriteLine(String.Format("Error: Error whilst modifying ASettings.xml: {0}", e.Message), CATEGORY);
+                if (xmlReader != null)
+                    xmlReader.Close();
                 return false;
             }
         }
@@ -2031,7 +2036,8 @@ namespace LansaRio
                 // applied.
                 if (caller.RemotingPortSwitchMode == false)
                 {
-                    if (uiSettings.SettingsChanged())
+                    // As in Master, no UI settings means no UI change to check.
+                    if (uiSettings != null && uiSettings.SettingsChanged())
                         if (uiSettings.IISUIMode)
                         {
                             // Only the IIS mode needs validating. Switching to local mode has
@@ -2247,6 +2253,8 @@ namespace LansaRio
             }
             catch
             {
+                // A path with no drive, such as a network share, is not on a fixed drive.
+                ManageError(Properties.Resources.MSG_QuarStoreLoc_Drive_Err);
                 return false;
             }
 

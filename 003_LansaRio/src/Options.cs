@@ -354,19 +354,16 @@ namespace LansaRio
 
         /// <summary>
         /// Compares the ports pair by pair in order, so the same ports in a different order count
-        /// as changed. When the two lists differ in length, the loop never runs and the result is
-        /// false. Two empty lists also give false.
+        /// as changed. Only the pairs both lists hold are compared: the file may list more ports
+        /// than the three that are edited. Two empty lists give false.
         /// </summary>
         public bool RemotingPortsChanged()
         {
-            if (this.RemotingPortsLoad.Count == this.RemotingPorts.Count)
+            for (int i = 0; i < Math.Min(this.RemotingPortsLoad.Count, this.RemotingPorts.Count); i++)
             {
-                for (int i = 0; i < this.RemotingPortsLoad.Count; i++)
+                if (this.RemotingPortsLoad[i] != this.RemotingPorts[i])
                 {
-                    if (this.RemotingPortsLoad[i] != this.RemotingPorts[i])
-                    {
-                        return true;
-                    }
+                    return true;
                 }
             }
             return false;
@@ -449,8 +446,8 @@ namespace LansaRio
                 return true;
             }
 
-            // An ordinal, case-sensitive comparison of the normalised strings.
-            if (targPath.Equals(sourcePath))
+            // The normalised strings are compared ignoring case, as Windows paths are.
+            if (targPath.Equals(sourcePath, StringComparison.InvariantCultureIgnoreCase))
             {
                 return false;
             }

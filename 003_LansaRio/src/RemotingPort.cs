@@ -72,14 +72,12 @@ namespace LansaRio
                             int port = uri.Port;
                             if (port == currentPort)
                             {
-                                // The URI is rebuilt, keeping scheme, host, path and query, and
-                                // changing only the port. The Path setter escapes "?", so a query
-                                // string does not survive as a query.
-                                UriBuilder uriBuilder = new UriBuilder();
+                                // The URI is copied whole, user info, path and query with it,
+                                // and only the port changes.
+                                UriBuilder uriBuilder = new UriBuilder(uri);
                                 uriBuilder.Scheme = uri.Scheme;
                                 uriBuilder.Host = uri.Host;
                                 uriBuilder.Port = targetPort;
-                                uriBuilder.Path = uri.PathAndQuery;
 
                                 // Removing the attribute before setting it moves it to the end of
                                 // the element's attribute list.
@@ -97,11 +95,10 @@ namespace LansaRio
                             int port = uri.Port;
                             if (port == currentPort)
                             {
-                                UriBuilder uriBuilder = new UriBuilder();
+                                UriBuilder uriBuilder = new UriBuilder(uri);
                                 uriBuilder.Scheme = uri.Scheme;
                                 uriBuilder.Host = uri.Host;
                                 uriBuilder.Port = targetPort;
-                                uriBuilder.Path = uri.PathAndQuery;
 
                                 xe.InnerText = uriBuilder.ToString();
 
@@ -130,7 +127,7 @@ namespace LansaRio
                         Uri uri = null;
                         // Values that are not absolute URIs leave the port at -1 and are skipped.
                         // A currentPort of -1 would instead reach the rebuild with a null uri, and
-                        // the NullReferenceException is caught and rethrown below.
+                        // the exception is caught and rethrown below.
                         int port = -1;
                         try
                         {
@@ -145,11 +142,10 @@ namespace LansaRio
                         if (port == currentPort)
                         {
                             // Make changes
-                            UriBuilder uriBuilder = new UriBuilder();
+                            UriBuilder uriBuilder = new UriBuilder(uri);
                             uriBuilder.Scheme = uri.Scheme;
                             uriBuilder.Host = uri.Host;
                             uriBuilder.Port = targetPort;
-                            uriBuilder.Path = uri.PathAndQuery;
 
                             xe.RemoveAttribute(attribute);
                             xe.SetAttribute(attribute, uriBuilder.ToString());
@@ -304,6 +300,11 @@ namespace LansaRio
                             }
                         }
                     }
+                }
+                else
+                {
+                    // No port is in use, so the requested one is free.
+                    return (port);
                 }
             }
             return -1;

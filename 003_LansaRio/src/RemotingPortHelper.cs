@@ -100,13 +100,11 @@ namespace LansaRio
                         }
                         else
                         {
-                            // Looks up processId, the expected service process, not the row's
-                            // owner, so the logged name is that of our service. GetProcessById
-                            // throws for an id that is not running, and the result is then
-                            // ServiceRunPortFail.
-                            using (Process p = Process.GetProcessById(processId))
+                            // The warning names the row's owner, the process that holds the
+                            // port.
+                            using (Process p = Process.GetProcessById(tcpRow.ProcessId))
                             {
-                                Trace.WriteLine(string.Format("Warning: The Remoting Port: [{0}] is being used by Process ID: [{1}] Process [{2}]", port, processId, p.ProcessName), CATEGORY);
+                                Trace.WriteLine(string.Format("Warning: The Remoting Port: [{0}] is being used by Process ID: [{1}] Process [{2}]", port, tcpRow.ProcessId, p.ProcessName), CATEGORY);
                             }
                             ret = RemotingPortState.ServiceRunPortInUse;
                         }

@@ -674,7 +674,7 @@ namespace LansaRio
         /// <summary>
         /// Fills the site combo box with "name (address)" entries and keeps the site numbers in the
         /// Tag, index for index. When no site number matches the loaded one, the second entry,
-        /// index 1, is selected.
+        /// index 1, is selected, or the only one when there is a single site.
         /// </summary>
         private bool PopulateWebsites()
         {
@@ -685,7 +685,7 @@ namespace LansaRio
                 List<string> webSitesList = new List<string>();
 
                 // Default combo box index.
-                int defaultIndex = 1;
+                int defaultIndex = webSites.Count > 1 ? 1 : 0;
 
                 // Populate web site combo box.
                 for (int i = 0; i < webSites.Count; i++)
@@ -1025,7 +1025,7 @@ namespace LansaRio
                 string driveRoot = System.IO.Path.GetPathRoot(localDir.FullName);
                 opt.QuarStoreFreeSpace = hlp.GetDriveFreeSpace(driveRoot);
                 string freeSpace = string.Format("{0} {1}", opt.QuarStoreFreeSpace.ToString(), Resources.RES_Gigabytes);
-                InvokeForUI(uiDelegateLabel, new object[] { caller.lblFreeDiskSpaceVal, freeSpace });
+                InvokeForUI(uiDelegateLabel, new object[] { caller.lblFreeDiskSpaceUpgrade, freeSpace });
 
                 QuarStoreText();
             }

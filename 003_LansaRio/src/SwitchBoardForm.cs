@@ -340,6 +340,11 @@ namespace LansaRio
                 {
                     okBtnFormClose = true;
                 }
+                else
+                {
+                    // An Apply after an OK whose values were refused keeps the form open.
+                    okBtnFormClose = false;
+                }
 
                 // Warn user of change of state, some changes 
                 // require restart of dependent services.
@@ -633,6 +638,7 @@ namespace LansaRio
             // Paint text instead of label.
             e.Graphics.DrawString( this.quarLocationESEC, this.Font, Brushes.Black,r1,trimmer);
             e.Graphics.DrawString( this.quarLocationAS, this.Font, Brushes.Black,r2,trimmer);
+            trimmer.Dispose();
             lblProductESECLocation.Visible = false;
             lblProductASLocation.Visible = false;
         }

@@ -97,7 +97,7 @@ namespace LansaRio
                 bool state = Convert.ToBoolean(dataGridUsers.Rows[e.RowIndex].Cells["selectedCol"].Value);
 
                 dataGridUsers.Rows[e.RowIndex].Cells["selectedCol"].Value = !state;
-                dataGridUsers.Rows[e.RowIndex].Selected = state;
+                dataGridUsers.Rows[e.RowIndex].Selected = !state;
                 dataGridUsers.Columns["selectedCol"].Selected = true;
             }
         }
@@ -331,11 +331,15 @@ namespace LansaRio
         {
             // Nothing is submitted when no row was checked. After a submission the grid is rebound
             // from the same sidList without a new search, which resets every row to unchecked. The
-            // rebind runs alongside the submission rather than after it.
+            // rebind runs alongside the submission rather than after it; while a search runs, the
+            // search rebinds the grid itself.
             if (rebuildDataGrids && !workerSubmitUsers.IsBusy)
             {
                 workerSubmitUsers.RunWorkerAsync();
-                worker.RunWorkerAsync(false);
+                if (!worker.IsBusy)
+                {
+                    worker.RunWorkerAsync(false);
+                }
             }
         }
         #endregion

@@ -136,7 +136,6 @@ namespace LansaRio.Tests
             FailedMailsNotifyOption option = new FailedMailsNotifyOption { ASettingsFilePath = file };
             Assert.False(option.GetOption());
 
-            File.WriteAllText(file, File.ReadAllText(file).Replace("<!-- plug-ins -->", string.Empty));
             Assert.True(option.SetOption(true));
             Assert.True(option.GetOption());
             Assert.Equal("true", (string)XDocument.Load(file).Root.Elements("PlugIn").Last().Attribute("Enabled"));

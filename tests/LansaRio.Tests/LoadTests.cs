@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using Xunit;
 
@@ -45,6 +46,15 @@ namespace LansaRio.Tests
                 });
                 ui.WaitFor(() => form.groupBxEmailProc.Enabled && Screen.Light(form.picBoxProductProc) == "Green");
                 Assert.True(ui.Run(() => form.btnDisableProductProc.Enabled && !form.btnEnableProductProc.Enabled));
+
+                // A single site whose number is not the loaded one is selected all the same.
+                string sites = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Product.Folder)), "inetsrv", "config", "applicationHost.config");
+                XDocument single = XDocument.Load(sites);
+                single.Root.Elements("site").Last().Remove();
+                single.Root.Element("site").SetAttributeValue("id", 3);
+                single.Save(sites);
+                Assert.True(ui.Run(() => settings.Load()));
+                Assert.Equal(new object[] { 1, 0 }, ui.Run(() => new object[] { form.cmbWebsites.Items.Count, form.cmbWebsites.SelectedIndex }));
             }
         }
 

@@ -31,11 +31,11 @@ namespace LansaRio.Tests
                 Assert.Equal(new[] { RemotingPortState.ServiceRunPortConn, RemotingPortState.ServiceRunPortInUse, RemotingPortState.ServiceRunPortFree },
                     new[] { check.PortStateBackend, check.PortStateAttendant, check.PortStateAVUpdater });
 
-                // A port whose owner cannot be told from the service's process.
+                // A port held while the service's process is not running is another process's.
                 Switchboard.RemotingPort(0, ProductSetup.BackendPort, "NoSuchProcess");
                 check = new RemotingPortsCheck();
                 check.CheckState();
-                Assert.Equal(RemotingPortState.ServiceRunPortFail, check.PortStateBackend);
+                Assert.Equal(RemotingPortState.ServiceRunPortInUse, check.PortStateBackend);
             }
         }
 

@@ -161,8 +161,8 @@ namespace LansaRio.Tests
 
             Product.Install();
             Directory.Delete(Product.Path("Attendant", "Logs"), true);
-            Assert.False(new Helpers().DeleteDebugLogs());
-            Assert.True(File.Exists(Product.Path("Logs", "debug.log")));
+            Assert.True(new Helpers().DeleteDebugLogs());
+            Assert.False(File.Exists(Product.Path("Logs", "debug.log")));
         }
 
         [Fact]

@@ -66,6 +66,10 @@ namespace LansaRio.Tests
         public void FailedMailsNotifyGoesToTheAttendantsPlugIn()
         {
             Product.Install();
+            string plugIns = Product.Path("Attendant", "Data", "ASettings.xml");
+            XDocument commented = XDocument.Load(plugIns);
+            commented.Root.AddFirst(new XComment(" plug-ins "));
+            commented.Save(plugIns);
             using (UiThread ui = UiThread.Begin())
             {
                 SwitchBoardForm form = Switchboard.OpenChecked(ui);
@@ -73,7 +77,7 @@ namespace LansaRio.Tests
                 Switchboard.Save(ui, form);
                 Assert.True(ui.Run(() => form.chkFMNotify.Checked));
             }
-            XElement plugIn = XDocument.Load(Product.Path("Attendant", "Data", "ASettings.xml")).Root.Elements("PlugIn").Single(p => ((string)p.Element("Path")).EndsWith("FailedMailsNotify.dll"));
+            XElement plugIn = XDocument.Load(plugIns).Root.Elements("PlugIn").Single(p => ((string)p.Element("Path")).EndsWith("FailedMailsNotify.dll"));
             Assert.Equal("true", (string)plugIn.Attribute("Enabled"));
         }
 
@@ -207,6 +211,10 @@ namespace LansaRio.Tests
             Product.Install();
             string attendantConfig = Product.Path("Attendant", "Bin", "MailEssentials.Attendant.Service.exe.config");
             Func<string> channelPort = () => (string)XDocument.Load(attendantConfig).Descendants("channel").Single().Attribute("port");
+            // The file may list more services than the three whose ports are edited.
+            XDocument ports = XDocument.Load("RemotingPorts.xml");
+            ports.Root.Element("PortList").Add(ports.Root.Element("PortList").Elements("RemotingPort").Last());
+            ports.Save("RemotingPorts.xml");
             using (UiThread ui = UiThread.Begin())
             {
                 SwitchBoardForm form = Switchboard.OpenChecked(ui);

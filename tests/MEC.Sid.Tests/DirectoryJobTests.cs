@@ -29,7 +29,10 @@ namespace MEC.Sid.Tests
                 Assert.Equal(Alice, GetSID("alice@corp.local", out email));
                 Assert.Equal("Alice.Smith@corp.local", email);
                 Assert.Equal(CarolMaster, GetSIDFromEmail("carol@corp.local"));
+                Assert.Null(GetSIDFromEmail("smith@corp.local"));
                 Assert.Null(GetSID(@"CORP\nobody"));
+                Assert.Null(GetSID(@"CORP\nobody", out email));
+                Assert.Equal(string.Empty, email);
             }
         }
 

@@ -29,6 +29,8 @@ namespace MEC.Sid.Tests
                     }
                     Assert.Equal(new[] { Sales, Emea }, GetAuthorizationGroups(@"CORP\alice"));
                     Assert.Equal(new[] { Sales }, GetAuthorizationGroups(@"CORP\alice", maximumCount: 1));
+                    // The parent search goes past the limit, and each group it adds is searched in turn.
+                    Assert.Equal(new[] { Alice, Sales, Emea, Staff }, GetGroupSid(@"CORP\alice", new List<string> { Emea, Staff }));
                 }
                 finally
                 {
@@ -68,6 +70,7 @@ namespace MEC.Sid.Tests
                 Assert.Equal(Alice, GetSID(@"CORP\alice"));
                 Assert.Equal(Alice, GetSID("alice@corp.local"));
                 Assert.Null(GetSID(@"PARTNER\alice"));
+                Assert.Equal("corp.local", GetLocalDomain());
             }
         }
 

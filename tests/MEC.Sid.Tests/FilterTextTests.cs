@@ -24,14 +24,15 @@ namespace MEC.Sid.Tests
             Assert.Equal("(&(objectSid=" + AdminRawSid + "))", new FilterLogic(ADFilters.SID, AdminSid).ToString());
             Assert.Equal("(|(objectSid=" + AdminRawSid + ")(msExchMasterAccountSid=" + AdminRawSid + "))",
                 new FilterLogic(ADOperator.Or, new KeyValuePair<ADFilters, string>(ADFilters.SID, AdminSid), new KeyValuePair<ADFilters, string>(ADFilters.MasterAccountSID, AdminSid)).ToString());
-            Assert.Equal("(|(&(mailnickname=*))(&(memberof=CN=A\\2AB)))",
+            Assert.Equal("(|(&(mailnickname=*))(&(memberof=CN=A\\2aB)))",
                 new FilterLogic(ADOperator.Or, new FilterLogic(ADFilters.MailNickname, "*"), new FilterLogic(ADFilters.MemberOf, "CN=A*B")).ToString());
+            Assert.Equal("(&(distinguishedName=CN=Smith\\5c, Ann \\28Sales\\29,DC=corp))", new FilterLogic(ADFilters.DN, "CN=Smith\\, Ann (Sales),DC=corp").ToString());
         }
 
         [Fact]
-        public void EmailMatchesMailOrAProxyAddressHoldingIt()
+        public void EmailMatchesMailOrAProxyAddressEndingInIt()
         {
-            Assert.Equal("(&(|(mail=ann\\28x\\29@corp.local)(proxyAddresses=*ann\\28x\\29@corp.local*)))", new FilterLogic(ADFilters.Email, "ann(x)@corp.local").ToString());
+            Assert.Equal("(&(|(mail=ann\\28x\\29@corp.local)(proxyAddresses=*:ann\\28x\\29@corp.local)))", new FilterLogic(ADFilters.Email, "ann(x)@corp.local").ToString());
         }
 
         [Fact]

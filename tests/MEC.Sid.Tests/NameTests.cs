@@ -20,6 +20,7 @@ namespace MEC.Sid.Tests
         public void DomainComesFromTheDomainComponents()
         {
             Assert.Equal("corp.example.com", new ADItem { DistinguishedName = "CN=Ann,OU=Staff,DC=corp,DC=example,DC=com" }.Domain);
+            Assert.Equal("corp.local", new ADItem { DistinguishedName = "CN=DC01,OU=Domain Controllers,DC=corp,DC=local" }.Domain);
             Assert.Equal(string.Empty, new ADItem { DistinguishedName = " " }.Domain);
         }
 
