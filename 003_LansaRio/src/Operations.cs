@@ -1200,8 +1200,6 @@ namespace LansaRio
                     {
                         // Build new URI with new port; user info, path and query are kept
                         UriBuilder newURI = new UriBuilder(pfTraingUri);
-                        newURI.Scheme = pfTraingUri.Scheme;
-                        newURI.Host = pfTraingUri.Host;
                         // Old and new Port
                         newURI.Port = targetPort;
 

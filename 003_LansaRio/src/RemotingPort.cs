@@ -75,8 +75,6 @@ namespace LansaRio
                                 // The URI is copied whole, user info, path and query with it,
                                 // and only the port changes.
                                 UriBuilder uriBuilder = new UriBuilder(uri);
-                                uriBuilder.Scheme = uri.Scheme;
-                                uriBuilder.Host = uri.Host;
                                 uriBuilder.Port = targetPort;
 
                                 // Removing the attribute before setting it moves it to the end of
@@ -96,8 +94,6 @@ namespace LansaRio
                             if (port == currentPort)
                             {
                                 UriBuilder uriBuilder = new UriBuilder(uri);
-                                uriBuilder.Scheme = uri.Scheme;
-                                uriBuilder.Host = uri.Host;
                                 uriBuilder.Port = targetPort;
 
                                 xe.InnerText = uriBuilder.ToString();
@@ -143,8 +139,6 @@ namespace LansaRio
                         {
                             // Make changes
                             UriBuilder uriBuilder = new UriBuilder(uri);
-                            uriBuilder.Scheme = uri.Scheme;
-                            uriBuilder.Host = uri.Host;
                             uriBuilder.Port = targetPort;
 
                             xe.RemoveAttribute(attribute);
