@@ -85,7 +85,7 @@ namespace MEC.ML.QuarFilterManager
       FileLog("Item Ids retrieved");
       FilterDefinitionXML filterDef = FilterDefinitionXML.Deserialize(xmlFilter);
 
-      List<Filter> filtersQuarFilterManager = new List<Filter>();
+      List<Filter> filtersRecipients = new List<Filter>();
       List<Filter> filtersSnapshot = new List<Filter>();
       Filter filter;
       bool isServerQueryByLocalMachine = false;
@@ -117,7 +117,7 @@ namespace MEC.ML.QuarFilterManager
           itemUserID = api.GetUserId(recipient);
 
           filter = new Filter("itemuser", itemUserID, itemUserID);
-          filtersQuarFilterManager.Add(filter);
+          filtersRecipients.Add(filter);
         }
       }
 
@@ -187,13 +187,13 @@ namespace MEC.ML.QuarFilterManager
       // Picks how to generate the snapshot. With no filters at all, every item is listed by short
       // ID.
       List<Filter[]> lstOfLstGrpByFilters = new List<Filter[]>();
-      if (0 == filtersQuarFilterManager.Count &&
+      if (0 == filtersRecipients.Count &&
         filterDef.Sender == string.Empty && 0 == filtersSnapshot.Count)
       {
         FileLog("Generate Condition 1");
         snapshot.Generate("itemidshort");
       }
-      else if (0 == filtersQuarFilterManager.Count &&
+      else if (0 == filtersRecipients.Count &&
         filterDef.Sender != string.Empty && 1 == filtersSnapshot.Count)
       {
         FileLog("Generate Condition 2");
@@ -203,25 +203,25 @@ namespace MEC.ML.QuarFilterManager
         // have been set to empty.
         if (isServerQueryByLocalMachine)
         {
-          Filter serverFilter = filtersSnapshot.Where(f => f.FieldName == "itemservername").ToList().First();
+          Filter serverFilter = filtersSnapshot.First(f => f.FieldName == "itemservername");
           serverFilter.Value = string.Empty;
           serverFilter.Value2 = string.Empty;
           snapshot.Generate(filtersSnapshot[0]);
           snapshot.SortByShortId();
         }
       }
-      else if (0 == filtersQuarFilterManager.Count &&
+      else if (0 == filtersRecipients.Count &&
         filterDef.Sender != string.Empty)
       {
         FileLog("Generate Condition 3");
-        Filter skipFIlters = null;
-        snapshot.Generate(filtersSnapshot.ToArray(), skipFIlters);
+        Filter skipFilters = null;
+        snapshot.Generate(filtersSnapshot.ToArray(), skipFilters);
         if (isServerQueryByLocalMachine)
         {
-          Filter serverFilter = filtersSnapshot.Where(f => f.FieldName == "itemservername").ToList().First();
+          Filter serverFilter = filtersSnapshot.First(f => f.FieldName == "itemservername");
           serverFilter.Value = string.Empty;
           serverFilter.Value2 = string.Empty;
-          snapshot.Generate(filtersSnapshot.ToArray(), skipFIlters);
+          snapshot.Generate(filtersSnapshot.ToArray(), skipFilters);
         }
 
         snapshot.SortByShortId();
@@ -231,10 +231,10 @@ namespace MEC.ML.QuarFilterManager
         // Each recipient filter gets its own group holding that recipient plus every shared
         // filter. Two recipients and three shared filters therefore give two groups of four
         // filters each.
-        if (filtersQuarFilterManager.Count > 0)
+        if (filtersRecipients.Count > 0)
         {
           FileLog("Generate Condition 4");
-          foreach (Filter oRecFilter in filtersQuarFilterManager)
+          foreach (Filter oRecFilter in filtersRecipients)
           {
             List<Filter> lstOfFilters = new List<Filter>();
             lstOfFilters.Add(oRecFilter);
@@ -267,7 +267,7 @@ namespace MEC.ML.QuarFilterManager
 
         if (isServerQueryByLocalMachine)
         {
-          Filter serverFilter = filtersSnapshot.Where(f => f.FieldName == "itemservername").ToList().First();
+          Filter serverFilter = filtersSnapshot.First(f => f.FieldName == "itemservername");
           serverFilter.Value = string.Empty;
           serverFilter.Value2 = string.Empty;
           QuarSnapshot.GenerateSnapshotANDGroup(snapshot, lstOfLstGrpByFilters);
@@ -303,7 +303,7 @@ namespace MEC.ML.QuarFilterManager
       snapshot.RetrieveItemIds = retrieveItemIDs;
       FilterDefinitionXML filterDef = FilterDefinitionXML.Deserialize(xmlFilter);
 
-      List<Filter> filtersQuarFilterManager = new List<Filter>();
+      List<Filter> filtersRecipients = new List<Filter>();
       Filter filter;
 
       if (null != filterDef.Recipients && filterDef.Recipients.Count > 0)
@@ -319,7 +319,7 @@ namespace MEC.ML.QuarFilterManager
         {
           itemUserID = api.GetUserId(recipient);
           filter = new Filter("itemuser", itemUserID, itemUserID);
-          filtersQuarFilterManager.Add(filter);
+          filtersRecipients.Add(filter);
         }
       }
 
@@ -366,34 +366,34 @@ namespace MEC.ML.QuarFilterManager
       }
 
       List<Filter[]> lstOfLstGrpByFilters = new List<Filter[]>();
-      if (filtersQuarFilterManager.Count == 0 &&
+      if (filtersRecipients.Count == 0 &&
         filterDef.Sender == string.Empty && filtersSnapshot.Count == 0)
       {
         FileLog("Generate Condition 1");
         // With nothing to filter on, every item is listed by short ID, as in the sorted variant.
         snapshot.Generate("itemidshort");
       }
-      else if (0 == filtersQuarFilterManager.Count &&
+      else if (0 == filtersRecipients.Count &&
         filterDef.Sender != string.Empty && 1 == filtersSnapshot.Count)
       {
         FileLog("Generate Condition 2");
         snapshot.Generate(filtersSnapshot[0]);
         snapshot.SortByShortId();
       }
-      else if (0 == filtersQuarFilterManager.Count &&
+      else if (0 == filtersRecipients.Count &&
         filterDef.Sender != string.Empty)
       {
         FileLog("Generate Condition 3");
-        Filter skipFIlters = null;
-        snapshot.Generate(filtersSnapshot.ToArray(), skipFIlters);
+        Filter skipFilters = null;
+        snapshot.Generate(filtersSnapshot.ToArray(), skipFilters);
         snapshot.SortByShortId();
       }
       else
       {
-        if (filtersQuarFilterManager.Count > 0)
+        if (filtersRecipients.Count > 0)
         {
           FileLog("Generate Condition 4");
-          foreach (Filter oRecFilter in filtersQuarFilterManager)
+          foreach (Filter oRecFilter in filtersRecipients)
           {
             List<Filter> lstOfFilters = new List<Filter>();
             lstOfFilters.Add(oRecFilter);
@@ -476,8 +476,6 @@ namespace MEC.ML.QuarFilterManager
     private static int GetCannedFilterDefinitionSpam(string folderID)
     {
       string xmlFilterDef = string.Empty;
-      string key = string.Empty;
-      string value = string.Empty;
 
       FilterDefinitionXML filterDef = new FilterDefinitionXML();
       DateTime startDate;
@@ -485,7 +483,6 @@ namespace MEC.ML.QuarFilterManager
 
       // The day ends at 23:59:59, so a day's range covers midnight through the last whole second.
       TimeSpan timeSpanEndDate = new TimeSpan(23, 59, 59);
-      TimeSpan timeSpanStartDate = new TimeSpan(00, 00, 01);
 
       if (folderID.Equals("today"))
       {
@@ -500,7 +497,6 @@ namespace MEC.ML.QuarFilterManager
       {
         // Yesterday runs from midnight yesterday to 23:59:59 yesterday, and never reaches into
         // today.
-        endDate = DateTime.Today.AddDays(-1);
         startDate = DateTime.Today.AddDays(-1);
         endDate = startDate.Add(timeSpanEndDate);
 
@@ -511,8 +507,6 @@ namespace MEC.ML.QuarFilterManager
       else if (folderID.Equals("thisweek"))
       {
         endDate = DateTime.Today.Add(timeSpanEndDate);
-        DayOfWeek dw = DateTime.Today.DayOfWeek;
-
         DateTime monday = DateTime.Today;
         // Walks back one day at a time until it reaches Monday. A Monday stays where it is and a
         // Sunday moves back six days, so the week always starts on Monday.
@@ -1034,8 +1028,6 @@ namespace MEC.ML.QuarFilterManager
       else if (folderID.Equals("thisweek"))
       {
         string date_end = DateTime.Now.ToString("MM/dd/yyyy", DateTimeFormatInfo.InvariantInfo);
-        DayOfWeek dw = DateTime.Today.DayOfWeek;
-
         // Counting starts from the current time, not from midnight. Only the date part is
         // formatted, so the time of day does not reach the filter.
         DateTime monday = DateTime.Now;
