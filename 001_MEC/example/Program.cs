@@ -22,32 +22,32 @@ namespace QuarFilterManager.Example
             FilterManager manager = new FilterManager();
             string folderId = args.Length > 0 ? args[0] : FilterHandler.GetSpamSearchFolders().FirstOrDefault();
 
-            Show("Q1 GetSnapshot(" + folderId + ")", () => manager.GetSnapshot(folderId, 10));
-            Show("Q1 recipients alice, bob", () => manager.GetSnapshotWithXML(Filter(f => f.Recipients.AddRange(new[] { "alice@corp.local", "bob@corp.local" })), 10));
-            Show("Q1 recipient pattern bob*", () => manager.GetSnapshotWithXML(Filter(f => f.Recipients.Add("bob*")), 10));
-            Show("Q1 no-access marker", () => manager.GetSnapshotWithXML(Filter(f => f.Recipients.Add("noaccesstogfimequarantine")), 10));
-            Show("Q1 custom dates, last 2 days", () => manager.GetSnapshotWithXML(Filter(f => { f.UseCustomDateRange = true; f.StartDate = DateTime.Today.AddDays(-2); f.EndDate = DateTime.Now; }), 10));
-            Show("Q1 last week", () => manager.GetSnapshotWithXML(Filter(f => f.CustomDateRange = CustomDateRange.LastWeek), 10));
-            Show("Q1 last month", () => manager.GetSnapshotWithXML(Filter(f => f.CustomDateRange = CustomDateRange.LastMonth), 10));
-            Show("Q1 server EXCH01", () => manager.GetSnapshotWithXML(Filter(f => f.ServerName = "EXCH01"), 10));
-            Show("Q1 server " + Environment.MachineName + " (this machine)", () => manager.GetSnapshotWithXML(Filter(f => f.ServerName = Environment.MachineName), 10));
-            Show("Q1 module 2", () => manager.GetSnapshotWithXML(Filter(f => f.Plugin = "2"), 10));
-            Show("Q1 subject invoice", () => manager.GetSnapshotWithXML(Filter(f => f.Subject = "invoice"), 10));
-            Show("Q1 sender billing@vendor.example", () => manager.GetSnapshotWithXML(Filter(f => f.Sender = "billing@vendor.example"), 10));
-            Show("Q1 older than 7 days", () => FilterHandler.GetSnapShotFromFilter(Filter(f => { }), 10, true, 7));
-            Show("Q1 without sorting, recipient bob", () => FilterHandler.GetSnapShotFromFilterWithoutSort(Filter(f => f.Recipients.Add("bob@corp.local")), 10, true, 0));
+            Show("GetSnapshot(" + folderId + ")", () => manager.GetSnapshot(folderId, 10));
+            Show("recipients alice, bob", () => manager.GetSnapshotWithXML(Filter(f => f.Recipients.AddRange(new[] { "alice@corp.local", "bob@corp.local" })), 10));
+            Show("recipient pattern bob*", () => manager.GetSnapshotWithXML(Filter(f => f.Recipients.Add("bob*")), 10));
+            Show("no-access marker", () => manager.GetSnapshotWithXML(Filter(f => f.Recipients.Add("noaccesstogfimequarantine")), 10));
+            Show("custom dates, last 2 days", () => manager.GetSnapshotWithXML(Filter(f => { f.UseCustomDateRange = true; f.StartDate = DateTime.Today.AddDays(-2); f.EndDate = DateTime.Now; }), 10));
+            Show("last week", () => manager.GetSnapshotWithXML(Filter(f => f.CustomDateRange = CustomDateRange.LastWeek), 10));
+            Show("last month", () => manager.GetSnapshotWithXML(Filter(f => f.CustomDateRange = CustomDateRange.LastMonth), 10));
+            Show("server EXCH01", () => manager.GetSnapshotWithXML(Filter(f => f.ServerName = "EXCH01"), 10));
+            Show("server " + Environment.MachineName + " (this machine)", () => manager.GetSnapshotWithXML(Filter(f => f.ServerName = Environment.MachineName), 10));
+            Show("module 2", () => manager.GetSnapshotWithXML(Filter(f => f.Plugin = "2"), 10));
+            Show("subject invoice", () => manager.GetSnapshotWithXML(Filter(f => f.Subject = "invoice"), 10));
+            Show("sender billing@vendor.example", () => manager.GetSnapshotWithXML(Filter(f => f.Sender = "billing@vendor.example"), 10));
+            Show("older than 7 days", () => FilterHandler.GetSnapShotFromFilter(Filter(f => { }), 10, true, 7));
+            Show("without sorting, recipient bob", () => FilterHandler.GetSnapShotFromFilterWithoutSort(Filter(f => f.Recipients.Add("bob@corp.local")), 10, true, 0));
 
-            Step("Q2", () =>
+            Step("Filter definition", () =>
             {
                 IQuarFilterDef definition = manager.GetFilterDefinition(folderId);
-                Console.WriteLine("Q2 GetFilterDefinition: {0} \"{1}\", auto-purge {2} ({3} days)", definition.FilterId, definition.FilterDisplayName, definition.AutoPurgeEnabled, definition.AutoPurgeInterval);
-                Console.WriteLine("Q2 GetFilterDefString: {0}", FilterHandler.GetFilterDefString(folderId));
+                Console.WriteLine("GetFilterDefinition: {0} \"{1}\", auto-purge {2} ({3} days)", definition.FilterId, definition.FilterDisplayName, definition.AutoPurgeEnabled, definition.AutoPurgeInterval);
+                Console.WriteLine("GetFilterDefString: {0}", FilterHandler.GetFilterDefString(folderId));
                 definition.FilterDisplayName = definition.FilterDisplayName.TrimEnd('*') + "*";
                 manager.SaveFilterDefinition(definition);
-                Console.WriteLine("Q2 SaveFilterDefinition, read back: \"{0}\"", manager.GetFilterDefinition(folderId).FilterDisplayName);
+                Console.WriteLine("SaveFilterDefinition, read back: \"{0}\"", manager.GetFilterDefinition(folderId).FilterDisplayName);
             });
 
-            Step("Q3", () =>
+            Step("Folder counts", () =>
             {
                 List<SearchFolderCount> folders, specialFolders;
                 manager.TriggerFullFolderCount(out folders, out specialFolders);
@@ -59,20 +59,20 @@ namespace QuarFilterManager.Example
                 }
                 foreach (SearchFolderCount count in folders.Concat(specialFolders))
                 {
-                    Console.WriteLine("Q3 folder {0} \"{1}\": malware {2}, spam {3}, auto-purge {4}", count.FolderID, count.FolderName, count.MalwareCount, count.SpamCount, count.AutoPurge ?? "-");
+                    Console.WriteLine("folder {0} \"{1}\": malware {2}, spam {3}, auto-purge {4}", count.FolderID, count.FolderName, count.MalwareCount, count.SpamCount, count.AutoPurge ?? "-");
                 }
             });
 
-            Step("Q4", () =>
+            Step("Auto-purge folders", () =>
             {
-                Console.WriteLine("Q4 GetSpamSearchFolders: {0}", string.Join(", ", FilterHandler.GetSpamSearchFolders()));
-                Console.WriteLine("Q4 GetItemIdsForFilter({0}, 7 days): {1}", folderId,
+                Console.WriteLine("GetSpamSearchFolders: {0}", string.Join(", ", FilterHandler.GetSpamSearchFolders()));
+                Console.WriteLine("GetItemIdsForFilter({0}, 7 days): {1}", folderId,
                     string.Join(", ", (FilterHandler.GetItemIdsForFilter(folderId, 7) ?? new List<KeyValuePair<string, DateTime>>()).Select(i => i.Key + " " + i.Value.ToString("s"))));
             });
 
-            Console.WriteLine("Q5 CheckESEDatabase: {0}", manager.CheckESEDatabase());
+            Console.WriteLine("CheckESEDatabase: {0}", manager.CheckESEDatabase());
 
-            Step("Q6", () =>
+            Step("Canned definitions", () =>
             {
                 IQuarFilterManager store = Common.GetQuarantineStoreInstance().getQuarFilterManager();
                 XMLParser parser = new XMLParser();
@@ -81,15 +81,15 @@ namespace QuarFilterManager.Example
                     IQuarFilterDef cannedDefinition;
                     store.createFilterDef(out cannedDefinition);
                     FilterHandler.getCannedFilterDefinition(canned, ref cannedDefinition);
-                    Console.WriteLine("Q6 getCannedFilterDefinition({0}): {1}", canned, cannedDefinition.FilterDefString);
+                    Console.WriteLine("getCannedFilterDefinition({0}): {1}", canned, cannedDefinition.FilterDefString);
                     XmlDocument document = new XmlDocument();
                     document.LoadXml(cannedDefinition.FilterDefString);
                     parser.ParseNode(document.DocumentElement);
-                    Console.WriteLine("Q7 XMLParser.ParseNode({0}): parsed", canned);
+                    Console.WriteLine("XMLParser.ParseNode({0}): parsed", canned);
                 }
             });
 
-            Console.WriteLine("Q6 isSpecialFolderCase: today {0}, Today {1}, {2} {3}", Common.isSpecialFolderCase("today"), Common.isSpecialFolderCase("Today"), folderId, Common.isSpecialFolderCase(folderId));
+            Console.WriteLine("isSpecialFolderCase: today {0}, Today {1}, {2} {3}", Common.isSpecialFolderCase("today"), Common.isSpecialFolderCase("Today"), folderId, Common.isSpecialFolderCase(folderId));
         }
 
         private static string Filter(Action<FilterDefinitionXML> set)
