@@ -43,8 +43,8 @@ namespace MEC.Sid
         // "CN=Ann,OU=Staff,DC=corp,DC=example,DC=com" gives "corp,DC=example,DC=com", then
         // "corp.example.com". A name such as "CN=DC01" holds no "DC=", so it is not matched.
         // A path with no "DC=" gives IndexOf -1, so the substring starts at 2.
-        int num = this.DistinguishedName.IndexOf("DC=") + 3;
-        return this.DistinguishedName.Substring(num).Replace(",DC=", ".");
+        int domainStart = this.DistinguishedName.IndexOf("DC=") + 3;
+        return this.DistinguishedName.Substring(domainStart).Replace(",DC=", ".");
       }
     }
     private List<string> memberOfs = new List<string>();
