@@ -163,18 +163,18 @@ namespace LansaRio
         /// </summary>
         private string ResolvePath(string argument, string path)
         {
-            StringBuilder stringAB = new StringBuilder();
-            string[] temp = argument.Split(' ');
+            StringBuilder resolved = new StringBuilder();
+            string[] tokens = argument.Split(' ');
 
-            for (int j = 0; j < temp.Length - 1; j++)
+            for (int j = 0; j < tokens.Length - 1; j++)
             {
-                stringAB.Append(temp[j]);
-                stringAB.Append(" ");
+                resolved.Append(tokens[j]);
+                resolved.Append(" ");
             }
-            stringAB.Append("\"" + path);
-            stringAB.Append(temp[temp.Length - 1] + "\"");
+            resolved.Append("\"" + path);
+            resolved.Append(tokens[tokens.Length - 1] + "\"");
 
-            return stringAB.ToString();
+            return resolved.ToString();
         }
     }
 }

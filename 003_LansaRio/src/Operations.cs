@@ -1037,12 +1037,12 @@ namespace LansaRio
                     try
                     {
                         System.IO.File.Copy(configfile, configfileBackup, true);
-                        FileAttributes fileAttribu = System.IO.File.GetAttributes(configfileBackup);
+                        FileAttributes fileAttributes = System.IO.File.GetAttributes(configfileBackup);
                         // The read-only attribute is cleared on the backup, so a later overwrite
                         // or delete of it does not fail.
-                        if (fileAttribu.HasFlag(FileAttributes.ReadOnly))
+                        if (fileAttributes.HasFlag(FileAttributes.ReadOnly))
                         {
-                            System.IO.File.SetAttributes(configfileBackup, fileAttribu & ~FileAttributes.ReadOnly);
+                            System.IO.File.SetAttributes(configfileBackup, fileAttributes & ~FileAttributes.ReadOnly);
                         }
                         operatedFilesActual.Add(configfile);
                         operatedFilesBackup.Add(configfileBackup);
@@ -1192,14 +1192,14 @@ namespace LansaRio
                 // makes new Uri throw, and that exception triggers the caller's rollback.
                 if (!string.IsNullOrWhiteSpace(urlUri))
                 {
-                    System.Uri pfTraingUri = new Uri(urlUri);
-                    int pftrainingPort = pfTraingUri.Port;
+                    System.Uri configUri = new Uri(urlUri);
+                    int configPort = configUri.Port;
                     // Only URLs that use the old port are rewritten, so an unrelated URL keeps its
                     // own port.
-                    if (pftrainingPort == currentPort)
+                    if (configPort == currentPort)
                     {
                         // Build new URI with new port; user info, path and query are kept
-                        UriBuilder newURI = new UriBuilder(pfTraingUri);
+                        UriBuilder newURI = new UriBuilder(configUri);
                         // Old and new Port
                         newURI.Port = targetPort;
 
@@ -1209,11 +1209,11 @@ namespace LansaRio
                         bool regWrittenSuccessAS = hlp.WriteRegistryEntry(hlp.ProductRegKeyAS, "Config", regKeys[i], newURI.ToString(), RegistryValueKind.String);
                         if (regWrittenSuccessAS)
                         {
-                            Trace.WriteLine(string.Format("Remoting port switch from: {0} to {1} in registry {2}/{3}", pftrainingPort, targetPort, hlp.ProductRegKeyAS, "Config"), CATEGORY);
+                            Trace.WriteLine(string.Format("Remoting port switch from: {0} to {1} in registry {2}/{3}", configPort, targetPort, hlp.ProductRegKeyAS, "Config"), CATEGORY);
                         }
                         else
                         {
-                            Trace.WriteLine(string.Format("Failed Remoting port switch from: {0} to {1} in registry {2}/{3}", pftrainingPort, targetPort, hlp.ProductRegKeyAS, "Config"), CATEGORY);
+                            Trace.WriteLine(string.Format("Failed Remoting port switch from: {0} to {1} in registry {2}/{3}", configPort, targetPort, hlp.ProductRegKeyAS, "Config"), CATEGORY);
                             // The exception is the signal that starts rollback in
                             // ProcessRemotingPorts.
                             throw new Exception("Remoting Port Switch Registry task failed. Throwing exception to trigger rollback.");

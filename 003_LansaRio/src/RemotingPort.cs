@@ -221,11 +221,11 @@ namespace LansaRio
             // Check whether its a valid port number
             if (port > 0 && port <= 65535)
             {
-                IPGlobalProperties ipGlobalProperttoes = IPGlobalProperties.GetIPGlobalProperties();
+                IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
                 HashSet<int> portsInUse = new HashSet<int>();
 
                 // TCP Listeners
-                IPEndPoint[] tcpEndPointsListener = ipGlobalProperttoes.GetActiveTcpListeners();
+                IPEndPoint[] tcpEndPointsListener = ipGlobalProperties.GetActiveTcpListeners();
                 for (int i = 0; i < tcpEndPointsListener.Length; i++)
                 {
                     if (!portsInUse.Contains(tcpEndPointsListener[i].Port))
@@ -236,7 +236,7 @@ namespace LansaRio
                 tcpEndPointsListener = null;
 
                 // TCP Connections
-                TcpConnectionInformation[] tcpConnInfo = ipGlobalProperttoes.GetActiveTcpConnections();
+                TcpConnectionInformation[] tcpConnInfo = ipGlobalProperties.GetActiveTcpConnections();
                 for (int i = 0; i < tcpConnInfo.Length; i++)
                 {
                     if (!portsInUse.Contains(tcpConnInfo[i].LocalEndPoint.Port))

@@ -315,19 +315,19 @@ namespace LansaRio
     [Serializable()]
     public class Services
     {
-        private string[] mecSeverices;
-        private string[] mecManagedSeverices;
+        private string[] mecServices;
+        private string[] mecManagedServices;
         private string[] exchServices;
 
         public string[] MECServices
         {
             get
             {
-                return mecSeverices;
+                return mecServices;
             }
             set
             {
-                mecSeverices = value;
+                mecServices = value;
             }
         }
 
@@ -335,11 +335,11 @@ namespace LansaRio
         {
             get
             {
-                return mecManagedSeverices;
+                return mecManagedServices;
             }
             set
             {
-                mecManagedSeverices = value;
+                mecManagedServices = value;
             }
         }
 

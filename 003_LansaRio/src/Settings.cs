@@ -39,7 +39,7 @@ namespace LansaRio
         private delegate void UIDelegatePicBox(PictureBox picBox, System.Drawing.Image image);
         private delegate void UIDelegateHideControl(Control control, bool visible);
         private delegate void UIDelegateEnableControl(Control control, bool flag);
-        private delegate void UIDelegateControlColor(Control control, System.Drawing.Color flag);
+        private delegate void UIDelegateControlColor(Control control, System.Drawing.Color color);
         private delegate void UIDelegateTabCtrl(TabControl tabCtrl, bool state);
         private UIDelegateTextBox uiDelegateTxtBox;
         private UIDelegateLabel uiDelegateLabel;
@@ -60,9 +60,9 @@ namespace LansaRio
         /// Set only by ToggleFunctionsForRemoting. Once set it is never reset, so later waits on it
         /// return at once.
         /// </summary>
-        private ManualResetEvent rpCheckCompeted;
+        private ManualResetEvent rpCheckCompleted;
         /// <summary>
-        /// Written by ToggleFunctionsForRemoting before rpCheckCompeted is set, so AgentCheck reads
+        /// Written by ToggleFunctionsForRemoting before rpCheckCompleted is set, so AgentCheck reads
         /// the final value only after its wait ends.
         /// </summary>
         private bool rpCheckSuccess;
@@ -85,7 +85,7 @@ namespace LansaRio
             uiDelegateEnableControl = new UIDelegateEnableControl(UIenableControl);
             uiDelegateControlColor = new UIDelegateControlColor(UIupdateControlColor);
 
-            rpCheckCompeted = new ManualResetEvent(false);
+            rpCheckCompleted = new ManualResetEvent(false);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace LansaRio
                 }
 
                 // Register has been replaced with the Antispam Configuration Service if we are Exchange 2010.
-                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Exchange2010)
+                if (hlp.ExchangeInstalled >= MSExchangeInstalled.Exchange2010)
                 {
                     // Only the exact string "1" counts as enabled. Any other value leaves
                     // KeepEmailCopyLoad at its reset value.
@@ -255,7 +255,7 @@ namespace LansaRio
 
 #region Check Known Product Procedures State
 
-                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Exchange2010)
+                if (hlp.ExchangeInstalled >= MSExchangeInstalled.Exchange2010)
                 {
                     // We need to the deferred load before we can determine if Product Procedures are enabled; so just clear the icon.
                     InvokeForUI(uiDelegatePicBox, new object[] { caller.picBoxProductProc, null });
@@ -431,7 +431,7 @@ namespace LansaRio
 
                 // The Move to Exchange account is only read for Exchange 2013 and later. On
                 // earlier versions its label is left untouched.
-                if ((int)hlp.ExchangeInstalled >= (int)MSExchangeInstalled.Exchange2013)
+                if (hlp.ExchangeInstalled >= MSExchangeInstalled.Exchange2013)
                 {
                     string mtEUsername, mtEPassword;
                     try
@@ -618,7 +618,7 @@ namespace LansaRio
             bool check = psCall.CheckAgents();
 
             // Waiting for RP to complete check.
-            rpCheckCompeted.WaitOne();
+            rpCheckCompleted.WaitOne();
 
             if (check)
             {
@@ -1157,7 +1157,7 @@ namespace LansaRio
             // never reset, later calls only update rpCheckSuccess.
             if (state)
             {
-                this.rpCheckCompeted.Set();
+                this.rpCheckCompleted.Set();
             }
 
         }

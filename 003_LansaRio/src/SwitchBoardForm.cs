@@ -35,7 +35,7 @@ namespace LansaRio
 
         internal Helpers hlp;
         private Options opt;
-        #region Em-dash painting data members & function
+        #region Ellipsis painting data members & function
         private string quarLocationESEC = string.Empty;
         private string quarLocationAS = string.Empty;
         #endregion
@@ -304,7 +304,7 @@ namespace LansaRio
                 Boolean bSaveChanged = false;
 
                 Boolean logChanged = false;
-                Boolean rsetblChanged = false;
+                Boolean keepCopyChanged = false;
                 Boolean failedMailChanged = false;
                 Boolean quarURLChanged = false;
                 Boolean uiChanged = false;
@@ -326,7 +326,7 @@ namespace LansaRio
                     if( opt.EnableDebugLogging != opt.EnableDebugLoggingLoad )
                         logChanged = true;
                     if( opt.KeepEmailCopy != opt.KeepEmailCopyLoad )
-                        rsetblChanged = true;
+                        keepCopyChanged = true;
                     if( opt.FailedMailsNotify != opt.FailedMailsNotifyLoad )
                         failedMailChanged = true;
                 }
@@ -348,7 +348,7 @@ namespace LansaRio
 
                 // Warn user of change of state, some changes 
                 // require restart of dependent services.
-                if( logChanged || rsetblChanged || remotingPortsChanged )
+                if( logChanged || keepCopyChanged || remotingPortsChanged )
                 {
                     if( this.ShowRestartServicesWarning( true, true, false ) == true )
                         bSaveChanged = true;
@@ -356,7 +356,7 @@ namespace LansaRio
                 else if( failedMailChanged || uiChanged || isUpgradeFromMSEC_ME || quarStorePathLoadChanged
                         || quarURLChanged )
                 {
-                    if( !logChanged && !rsetblChanged )
+                    if( !logChanged && !keepCopyChanged )
                     {
                         if( this.ShowRestartServicesWarning( false, false, true ) == true )
                         bSaveChanged = true;

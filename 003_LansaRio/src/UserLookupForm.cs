@@ -212,7 +212,7 @@ namespace LansaRio
             // Rows whose Sid is null are skipped. Index keeps the position in sidList rather than
             // the grid row, so the selection can map back to it. For example, sidList [A, B(null
             // Sid), C] gives two rows with Index 0 and 2.
-            Image user = Resources.User;
+            Image icon = Resources.User;
 
             dataGridUsers.ColumnHeadersVisible = true;
 
@@ -231,31 +231,31 @@ namespace LansaRio
                 usersTable.Columns.Add("Selected", typeof(System.Int32));
                 usersTable.Columns.Add("Index", typeof(System.Int32));
 
-                SidInfo temp;
+                SidInfo sidInfo;
 
                 for (int i = 0; i < sidList.Count; i++)
                 {
-                    temp = sidList[i];
-                    if (temp.Sid != null)
+                    sidInfo = sidList[i];
+                    if (sidInfo.Sid != null)
                     {
-                        if (temp.IsGroup) { user = Resources.Group; }
-                        else { user = Resources.User; }
+                        if (sidInfo.IsGroup) { icon = Resources.Group; }
+                        else { icon = Resources.User; }
 
                         string aliasName = string.Empty;
 
                         // Users with no alias show the RES_NoAlias text. Groups keep their alias
                         // as is, even when it is empty.
-                        if (string.IsNullOrEmpty(temp.Alias) && !temp.IsGroup)
+                        if (string.IsNullOrEmpty(sidInfo.Alias) && !sidInfo.IsGroup)
                         {
                             aliasName = Resources.RES_NoAlias;
                         }
                         else
                         {
-                            aliasName = temp.Alias;
+                            aliasName = sidInfo.Alias;
                         }
 
                         // Selected starts at 0, matching the check column's FalseValue "0".
-                        usersTable.Rows.Add(temp.Sid, sidList[i].DisplayName, temp.IsGroup, user, temp.Email, aliasName, temp.Username, 0, i);
+                        usersTable.Rows.Add(sidInfo.Sid, sidList[i].DisplayName, sidInfo.IsGroup, icon, sidInfo.Email, aliasName, sidInfo.Username, 0, i);
                     }
                 }
             }
