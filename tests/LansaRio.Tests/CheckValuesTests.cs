@@ -9,7 +9,7 @@ using Xunit;
 namespace LansaRio.Tests
 {
     /// <summary>
-    /// S4's checks before a save (Operations.CheckValues): each bad value gives its own error box
+    /// The checks before a save (Operations.CheckValues): each bad value gives its own error box
     /// after Apply, and nothing is saved.
     /// </summary>
     [Collection("Switchboard")]

@@ -7,7 +7,7 @@ using Xunit;
 namespace LansaRio.Tests
 {
     /// <summary>
-    /// S1: the Switchboard's settings load into its tabs.
+    /// The Switchboard's settings load into its tabs.
     /// </summary>
     [Collection("Switchboard")]
     public class LoadTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace LansaRio.Tests
 {
     /// <summary>
-    /// S2 and S3: the remoting ports check and the web host check that the Switchboard runs at the
+    /// The remoting ports check and the web host check that the Switchboard runs at the
     /// end of its load.
     /// </summary>
     [Collection("Switchboard")]

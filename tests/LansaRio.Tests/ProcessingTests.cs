@@ -11,7 +11,7 @@ using Xunit;
 namespace LansaRio.Tests
 {
     /// <summary>
-    /// S5 e-mail processing on and off, S6 clear logs and S8 the Move to Exchange account.
+    /// E-mail processing on and off, clear logs and the Move to Exchange account.
     /// </summary>
     [Collection("Switchboard")]
     public class ProcessingTests

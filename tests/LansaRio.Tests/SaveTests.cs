@@ -9,7 +9,7 @@ using Xunit;
 namespace LansaRio.Tests
 {
     /// <summary>
-    /// S4: Apply and OK save each setting where the product keeps it, restarting the services.
+    /// Apply and OK save each setting where the product keeps it, restarting the services.
     /// </summary>
     [Collection("Switchboard")]
     public class SaveTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace LansaRio.Tests
 {
     /// <summary>
-    /// S7: the users management window and the user lookup it opens.
+    /// The users management window and the user lookup it opens.
     /// </summary>
     [Collection("Switchboard")]
     public class UsersTests
