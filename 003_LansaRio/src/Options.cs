@@ -426,7 +426,7 @@ namespace LansaRio
 
         /// <summary>
         /// Normalises both paths before comparing, so "C:\Store\" and "C:\Store" count as equal.
-        /// The comparison is case-sensitive, so "c:\store" and "C:\Store" count as different.
+        /// Case is ignored, so "c:\store" and "C:\Store" count as equal too.
         /// </summary>
         public bool QuarStorePathLoadChanged()
         {
